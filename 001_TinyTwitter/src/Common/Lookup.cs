@@ -1,0 +1,32 @@
+namespace TinyTwitter.Common
+{
+    public class Lookup
+    {
+        private Lookup() { }
+
+        public class FileLocations
+        {
+            public FileLocations() { }
+            /// <summary>
+            /// Every cache file and the profile image folder sit under one per-user application
+            /// data subfolder, so moving it means changing only this path.
+            /// </summary>
+            public static string AppDataFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "TinyTwitter");
+            public static string ProfileImageFolder = System.IO.Path.Combine(AppDataFolder, "pimg");
+            public static string Followers = System.IO.Path.Combine(AppDataFolder, "fllwrs.dat");
+            public static string FriendsTimeline = System.IO.Path.Combine(AppDataFolder, "frtmln.dat");
+            public static string Inbox = System.IO.Path.Combine(AppDataFolder, "inbx.dat");
+        }
+
+        public class Resources
+        {
+            public Resources() { }
+            /// <summary>
+            /// Names of embedded manifest resources, so they must match the assembly's default
+            /// namespace plus the resource folder and file name.
+            /// </summary>
+            public static string DefaultProfileImage = "TinyTwitter.Common.Resource.default.png";
+            public static string StartupLogo = "TinyTwitter.Common.Resource.love.png";
+        }
+    }
+}

@@ -1,0 +1,294 @@
+using System;
+using System.Net;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Microsoft.WindowsMobile.Status;
+using TinyTwitter.Common;
+
+namespace TinyTwitter.Data
+{
+	/// <summary>
+	/// Static calls to the location service using basic credentials and an optional proxy.
+	/// </summary>
+	public class BrightKiteAPI
+	{
+		const int API_TIMEOUT = 60000;
+		
+		/// <summary>
+		/// Timer callback that aborts a request still pending, for cases where the request Timeout
+		/// does not fire.
+		/// </summary>
+		private static void APITimeoutHandler(object obj)
+		{
+			if ( obj != null && obj is HttpWebRequest )
+			{
+				((HttpWebRequest)obj).Abort();
+			}
+		}
+
+		/// <summary>
+		/// Returns the placemarks XML as text, or an empty string while a phone call is active or
+		/// on 304 Not Modified.
+		/// </summary>
+		public static string GetPlacemarks(string userName, string password, string proxyIP, int proxyPort)
+		{
+			HttpWebRequest webRequest = null;
+			HttpWebResponse webResponce = null;
+			Stream stream				= null;
+			StringBuilder response		= new StringBuilder();
+			Timer apiTimer				= null;
+			
+			try
+			{
+				int callStatus		= 0;
+				
+				try
+				{
+					// Reading phone state can throw on devices without telephony, so a failure is
+					// treated as no active call.
+					callStatus	= SystemState.PhoneActiveCallCount;
+				}
+				catch{}
+				if ( callStatus > 0 )
+				{
+				    return string.Empty;
+				}
+				
+				string	apiUrl = "https://brightkite.com/me/placemarks.xml";
+								
+				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
+				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				webRequest.Timeout			= API_TIMEOUT;
+				
+				// The proxy is used only when proxyIP is non-empty. A null proxyIP throws here.
+				if (proxyIP.Length > 0 && proxyPort >= 0)
+				{
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+				}
+				
+				// The backup timer fires at 1.5 times the timeout, which is 90000 ms, and runs
+				// once.
+				apiTimer	= new Timer(APITimeoutHandler, webRequest, System.Convert.ToInt32(Convert.ToInt32(API_TIMEOUT * 1.5)), -1) ;					
+				webResponce	= (HttpWebResponse)webRequest.GetResponse();
+				stream		= webResponce.GetResponseStream();
+		
+				byte[] buffer	= new byte[1024];
+
+				int count	= 0;
+				int totalCount = 0;
+				
+				count		= stream.Read(buffer, 0, 1024);
+				string txt = System.Text.Encoding.UTF8.GetString(buffer, 0, count);
+				// Each 1024 byte chunk is decoded and trimmed on its own. A multi-byte character
+				// split across a chunk boundary may decode wrongly.
+				response.Append(txt.Trim());
+				totalCount += count;
+				while (count > 0)
+				{
+					count			= stream.Read(buffer, 0, 1024);
+					txt				= System.Text.Encoding.UTF8.GetString(buffer, 0, count);
+					response.Append(txt.Trim());
+				}
+			}
+			catch(System.Net.WebException webEx)
+			{
+				System.Exception ex = null;
+				
+				if (webEx.Response != null)
+				{
+					string errorMessage	= string.Empty;
+					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
+					
+					// 304 Not Modified counts as no data, not as an error.
+					if ( httpResponse.StatusCode == HttpStatusCode.NotModified)
+					{
+						return string.Empty;
+					}
+					
+					if ( httpResponse.StatusCode == HttpStatusCode.Unauthorized ||
+						httpResponse.StatusCode == HttpStatusCode.Forbidden		||
+						httpResponse.StatusCode == HttpStatusCode.NotFound )
+					{
+						ex = new Exception("Your credentials appear to be invalid!");
+					}
+					else
+					{
+						ex = new Exception ("Check your connection!" );
+					}
+				}
+				else
+				{
+					ex = new Exception ("Check your connection");
+				}
+
+				throw ex;
+			}
+			catch(Exception ex)
+			{
+				throw new Exception ("Check your connection");
+			}
+			finally
+			{
+				if (apiTimer != null)
+				{
+					apiTimer.Dispose();
+				}
+
+				if (stream != null)
+				{
+					stream.Close();
+				}
+				
+				if (webRequest != null)
+				{
+					webRequest.Abort();
+				}
+				
+				if (webResponce != null)
+				{
+					webResponce.Close();
+				}
+			}
+			
+			return response.ToString();
+		}
+
+		/// <summary>
+		/// POSTs a check-in to placeId. Success is only that no exception was thrown, and the
+		/// response body is ignored.
+		/// </summary>
+		public static void Ckeckin(string userName, string password, string proxyIP, int proxyPort, string placeId)
+		{
+			HttpWebRequest webRequest	= null;
+			Stream stream				= null;
+			
+			try
+			{
+				string apiUrl = string.Format("https://brightkite.com/places/{0}/checkins", placeId);
+
+				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
+				webRequest.Method			= "POST";
+				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				
+				if (proxyIP.Length > 0 && proxyPort >= 0)
+				{
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+				}
+				
+				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
+			}
+			catch(System.Net.WebException webEx)
+			{
+				System.Exception ex = null;
+				
+				if (webEx.Response != null)
+				{
+					string errorMessage = string.Empty;
+					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
+					if ( httpResponse.StatusCode == HttpStatusCode.Unauthorized ||
+						httpResponse.StatusCode == HttpStatusCode.Forbidden		||
+						httpResponse.StatusCode == HttpStatusCode.NotFound )
+					{
+						ex = new Exception("Your credentials appear to be invalid!");
+					}
+					else
+					{
+						ex = new Exception ("Check your connection!" );
+					}
+				}
+				else
+				{
+					ex = new Exception ("Check your connection");
+				}
+
+				throw ex;
+			}
+			catch(Exception ex)
+			{
+				throw new Exception ("Check your connection");
+			}
+			finally
+			{				
+				if (stream != null)
+				{
+					stream.Close();
+				}
+				
+				if (webRequest != null)
+				{
+					webRequest.Abort();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Posts a note to placeId. The note is URL-encoded into the request URL, and there is no
+		/// request body.
+		/// </summary>
+		public static void SendNote(string userName, string password, string proxyIP, int proxyPort, string placeId, string note)
+		{
+			HttpWebRequest webRequest	= null;
+			Stream stream				= null;
+			
+			try
+			{
+				string apiUrl = string.Format("https://brightkite.com/places/{0}/notes  -dnote[body]={1}", placeId, HttpUtility.UrlEncode(note));
+
+				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
+				webRequest.Method			= "POST";
+				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				
+				if (proxyIP.Length > 0 && proxyPort >= 0)
+				{
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+				}
+				
+				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
+			}
+			catch(System.Net.WebException webEx)
+			{
+				System.Exception ex = null;
+				
+				if (webEx.Response != null)
+				{
+					string errorMessage = string.Empty;
+					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
+					if ( httpResponse.StatusCode == HttpStatusCode.Unauthorized ||
+						httpResponse.StatusCode == HttpStatusCode.Forbidden		||
+						httpResponse.StatusCode == HttpStatusCode.NotFound )
+					{
+						ex = new Exception("Your credentials appear to be invalid!");
+					}
+					else
+					{
+						ex = new Exception ("Check your connection!" );
+					}
+				}
+				else
+				{
+					ex = new Exception ("Check your connection");
+				}
+
+				throw ex;
+			}
+			catch(Exception ex)
+			{
+				throw new Exception ("Check your connection");
+			}
+			finally
+			{				
+				if (stream != null)
+				{
+					stream.Close();
+				}
+				
+				if (webRequest != null)
+				{
+					webRequest.Abort();
+				}
+			}
+		}
+		
+		}
+}
