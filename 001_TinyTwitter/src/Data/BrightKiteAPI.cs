@@ -55,7 +55,7 @@ namespace TinyTwitter.Data
 				    return string.Empty;
 				}
 				
-				string	apiUrl = "https://brightkite.com/me/placemarks.xml";
+				string	apiUrl = TinyTwitter.Common.Lookup.ServiceAddresses.BrightKite + "/me/placemarks.xml";
 								
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
 				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
@@ -165,7 +165,7 @@ namespace TinyTwitter.Data
 			
 			try
 			{
-				string apiUrl = string.Format("https://brightkite.com/places/{0}/checkins", placeId);
+				string apiUrl = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.BrightKite + "/places/{0}/checkins", placeId);
 
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
 				webRequest.Method			= "POST";
@@ -223,8 +223,8 @@ namespace TinyTwitter.Data
 		}
 
 		/// <summary>
-		/// Posts a note to placeId. The note is URL-encoded into the request URL, and there is no
-		/// request body.
+		/// Posts a note to placeId. The note is URL-encoded into the request URL as the query
+		/// note[body]=..., and there is no request body.
 		/// </summary>
 		public static void SendNote(string userName, string password, string proxyIP, int proxyPort, string placeId, string note)
 		{
@@ -233,7 +233,7 @@ namespace TinyTwitter.Data
 			
 			try
 			{
-				string apiUrl = string.Format("https://brightkite.com/places/{0}/notes  -dnote[body]={1}", placeId, HttpUtility.UrlEncode(note));
+				string apiUrl = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.BrightKite + "/places/{0}/notes?note[body]={1}", placeId, HttpUtility.UrlEncode(note));
 
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
 				webRequest.Method			= "POST";

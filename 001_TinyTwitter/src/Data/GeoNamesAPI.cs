@@ -65,7 +65,7 @@ namespace TinyTwitter.Data
                 }
                 else
                 {
-                    string url = string.Format("http://ws.geonames.org/findNearby?lat={0}&lng={1}", lat, lon);
+                    string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.GeoNames + "/findNearby?lat={0}&lng={1}", lat, lon);
 
                     httpRequest = (HttpWebRequest)WebRequest.Create(url);
                     httpRequest.Timeout = API_TIMEOUT;
@@ -203,7 +203,7 @@ namespace TinyTwitter.Data
                 }
                 else
                 {
-                    string url = string.Format("http://ws.geonames.org/findNearbyPlaceName?lat={0}&lng={1}", lat, lon);
+                    string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.GeoNames + "/findNearbyPlaceName?lat={0}&lng={1}", lat, lon);
 
                     httpRequest = (HttpWebRequest)WebRequest.Create(url);
                     httpRequest.Timeout = API_TIMEOUT;
@@ -334,7 +334,7 @@ namespace TinyTwitter.Data
                 }
                 else
                 {
-                    string url = string.Format("http://ws.geonames.org/findNearestAddress?lat={0}&lng={1}", lat, lon);
+                    string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.GeoNames + "/findNearestAddress?lat={0}&lng={1}", lat, lon);
 
                     httpRequest = (HttpWebRequest)WebRequest.Create(url);
                     httpRequest.Timeout = API_TIMEOUT;

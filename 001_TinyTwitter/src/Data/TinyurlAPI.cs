@@ -23,7 +23,7 @@ namespace TinyTwitter.Data
 
             try
             {
-                string querystring = string.Format("http://tinyurl.com/api-create.php?url={0}", url);
+                string querystring = string.Format("{0}/api-create.php?url={1}", TinyTwitter.Common.Lookup.ServiceAddresses.Tinyurl, url);
 
                 httpRequest = (HttpWebRequest)WebRequest.Create(querystring);
                 httpRequest.Method = "GET";

@@ -342,7 +342,7 @@ namespace TinyTwitter.Data
 				// Extension empty, and Substring(1, -1) then throws.
 				string mimeType			= MimeType(fInfo.Extension.Substring(1, fInfo.Extension.Length-1));
 
-				response = UploadFileEx(imageName, "https://twitpic.com/api/upload", "media", mimeType, nvc, userName, password, "tinytwitter", message);
+				response = UploadFileEx(imageName, TinyTwitter.Common.Lookup.ServiceAddresses.TwitPic + "/api/upload", "media", mimeType, nvc, userName, password, "tinytwitter", message);
 			}
 			catch(System.Net.WebException webEx)
 			{

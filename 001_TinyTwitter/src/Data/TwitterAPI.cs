@@ -40,7 +40,7 @@ namespace TinyTwitter.Data
 				StringBuilder URLString = new StringBuilder();				
 				// The document name is appended as is, so a type of "app" requests app.xml under
 				// this folder.
-				URLString.Append(@"http://updates.example/versions/");
+				URLString.Append(TinyTwitter.Common.Lookup.ServiceAddresses.Updates + "/versions/");
 				URLString.Append(type);
 				URLString.Append(@".xml");
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(URLString.ToString());
@@ -143,7 +143,7 @@ namespace TinyTwitter.Data
 				if (ivalue > 0) return string.Empty;
 										
 				// userId goes into the query string without encoding.
-				string friendUpdateURL = 	"https://twitter.com/statuses/user_timeline.xml?" + 
+				string friendUpdateURL = 	TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/user_timeline.xml?" + 
 					"id=" + userId;
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(friendUpdateURL);
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
@@ -258,7 +258,7 @@ namespace TinyTwitter.Data
 				
 				// Without a since value the URL carries no query string and the service decides
 				// how many updates to send.
-				string friendUpdateURL = "https://twitter.com/statuses/friends_timeline.xml";				
+				string friendUpdateURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/friends_timeline.xml";				
 				if (since.Length > 0)
 				{
 					// since is URL-encoded because it may hold spaces, commas or colons.
@@ -358,7 +358,7 @@ namespace TinyTwitter.Data
 				if (ivalue > 0) return string.Empty;
 
 				// lite=true is sent on every call; there is no since parameter for this list.
-				String friendTimeLineURL = "https://twitter.com/statuses/friends.xml?lite=true";					
+				String friendTimeLineURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/friends.xml?lite=true";					
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(friendTimeLineURL);
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
 				_HTTPWebRequest.Timeout = API_TIMEOUT;			
@@ -452,7 +452,7 @@ namespace TinyTwitter.Data
 				catch { }
 				if (ivalue > 0) return string.Empty;
 				
-				string repliesURL = "https://twitter.com/replies.xml";
+				string repliesURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/replies.xml";
 				if (since.Length > 0)
 				{
 					repliesURL = repliesURL + "?since=" + TinyTwitter.Common.HttpUtility.UrlEncode(since);
@@ -550,7 +550,7 @@ namespace TinyTwitter.Data
 				catch { }
 				if (ivalue > 0) return string.Empty;
 				
-				string inboxURL = "https://twitter.com/direct_messages.xml";
+				string inboxURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/direct_messages.xml";
 				if (since.Length > 0)
 				{
 					inboxURL = inboxURL + "?since=" + TinyTwitter.Common.HttpUtility.UrlEncode(since);
@@ -643,7 +643,7 @@ namespace TinyTwitter.Data
 				string newUpdate = TinyTwitter.Common.HttpUtility.HtmlEncode(update);
 				// The status travels in the query string of a POST that has no body.
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(
-										"https://twitter.com/statuses/update.xml?status=" + 
+										TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/update.xml?status=" + 
 										TinyTwitter.Common.HttpUtility.UrlEncode(newUpdate) +
 										"&source=tinytwitter");
 				_HTTPWebRequest.Method = "POST";			
@@ -710,7 +710,7 @@ namespace TinyTwitter.Data
 				// location is passed through as given, URL-encoded, e.g. "47.6,-122.3"; no format
 				// check is made.
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(
-					"https://twitter.com/account/update_location.xml?location=" +
+					TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/account/update_location.xml?location=" +
 					TinyTwitter.Common.HttpUtility.UrlEncode(location) +
 					"&source=tinytwitter");
 				_HTTPWebRequest.Method = "POST";			
@@ -774,7 +774,7 @@ namespace TinyTwitter.Data
 				if (ivalue > 0) return string.Empty;
 
 				// The status id becomes a path segment and is inserted without encoding.
-				string url = string.Format("https://twitter.com/favorites/create/{0}.xml", statusIdToFollow);
+				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/favorites/create/{0}.xml", statusIdToFollow);
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(url);
 				_HTTPWebRequest.Method = "POST";			
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
@@ -862,7 +862,7 @@ namespace TinyTwitter.Data
 				if (ivalue > 0) return string.Empty;
 
 				// The user name becomes a path segment and is inserted without encoding.
-				string url = string.Format("https://twitter.com/friendships/create/{0}.xml", userNameToFollow);
+				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/friendships/create/{0}.xml", userNameToFollow);
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(url);
 				_HTTPWebRequest.Method = "POST";			
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
@@ -948,7 +948,7 @@ namespace TinyTwitter.Data
 				catch { }
 				if (ivalue > 0) return string.Empty;
 
-				string url = string.Format("https://twitter.com/friendships/destroy/{0}.xml", userNameToUnFollow);
+				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/friendships/destroy/{0}.xml", userNameToUnFollow);
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(url);
 				_HTTPWebRequest.Method = "POST";			
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);

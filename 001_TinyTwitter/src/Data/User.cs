@@ -4,7 +4,7 @@ using System.Net;
 using System.Threading;
 using System.IO;
 using TinyTwitter.Common;
-using TinyTwitter.Common.Lookup;
+using static TinyTwitter.Common.Lookup;
 
 
 namespace TinyTwitter.Data

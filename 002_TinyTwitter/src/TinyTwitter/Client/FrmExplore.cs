@@ -155,10 +155,12 @@ namespace TinyTwitter.Client
         {
             DirectoryInfo dir = null;
 
+            // Paths are the device's own ("\\My Documents"); Lookup.FileLocations.DeviceRoot is the
+            // folder that stands for the device's root.
             if (path.Length == 0)
-                dir = new DirectoryInfo("\\");
+                dir = new DirectoryInfo(Lookup.FileLocations.DeviceRoot + "\\");
             else
-                dir = new DirectoryInfo(path);
+                dir = new DirectoryInfo(Lookup.FileLocations.DeviceRoot + path);
 
             try
             {

@@ -14,7 +14,7 @@ using Microsoft.WindowsMobile.Status;
 using OpenNETCF.Windows.Forms;
 using OpenNETCF.Media;
 
-using TinyTwitter.Common.Lookup;
+using static TinyTwitter.Common.Lookup;
 using TinyTwitter.Data;
 using TinyTwitter.Client;
 using TinyTwitter.Controls;
