@@ -1699,7 +1699,6 @@ namespace TinyTwitter.Client
 				if (this._startupForm != null)
 				{
 					_startupForm.Close();
-					_startupForm.Dispose();
 					_startupForm = null;
 				}
 

@@ -1,0 +1,237 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using TalmeLio.TinyTwitter.Utils;
+using TinyTwitter.Client;
+using TinyTwitter.Common;
+using TinyTwitter.Controls;
+using TinyTwitter.Data;
+using Xunit;
+using Message = Microsoft.WindowsCE.Forms.Message;
+
+namespace TinyTwitter.Tests
+{
+    /// <summary>
+    /// The screens, driven through their own menus and controls. They need an X display: run
+    /// under xvfb-run.
+    /// </summary>
+    public class ScreensTests
+    {
+        private class TestList : ItemList
+        {
+            public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
+            public void Tap(int x, int y) { OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0)); }
+        }
+
+        private static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
+        }
+
+        /// <summary>A fetched Settings over a file that does not exist yet, the way Settings names it.</summary>
+        private static Settings NewSettings(string name)
+        {
+            File.Delete(SettingsFile(name));
+            Settings settings = new Settings(name);
+            settings.Fetch();
+            return settings;
+        }
+
+        private static string SettingsFile(string name)
+        {
+            return Path.GetDirectoryName(typeof(Settings).Assembly.GetModules()[0].FullyQualifiedName) + "\\" + name;
+        }
+
+        [Fact]
+        public void StartupShowsTheLogo()
+        {
+            using (FrmStartup startup = new FrmStartup())
+                Assert.Equal(new Size(176, 180), Find<PictureBox>(startup, "picLogo").Image.Size);
+        }
+
+        [Fact]
+        public void LoginStoresAndWritesTheThreeSettingsAndPrefillsThemNextTime()
+        {
+            Settings settings = NewSettings("screens-login.xml");
+            using (FrmLogin login = new FrmLogin(ref settings, true))
+            {
+                Find<TextBox>(login, "txtUserName").Text = "alice";
+                Find<TextBox>(login, "txtPassword").Text = "secret";
+                Find<CheckBox>(login, "chkRememberMe").Checked = false;
+                login.Menu.MenuItems[0].PerformClick();
+                Assert.Equal(DialogResult.OK, login.DialogResult);
+            }
+
+            Settings again = new Settings("screens-login.xml");
+            again.Fetch();
+            File.Delete(SettingsFile("screens-login.xml"));
+            Assert.Equal("alice", again.GetSetting("UserName", ""));
+            Assert.Equal("secret", again.GetSetting("Password", ""));
+            Assert.Equal("false", again.GetSetting("RememberMe", ""));
+            using (FrmLogin login = new FrmLogin(ref again, false))
+            {
+                Assert.Equal("Done", login.Menu.MenuItems[0].Text);
+                Assert.Equal("alice", Find<TextBox>(login, "txtUserName").Text);
+                Assert.False(Find<CheckBox>(login, "chkRememberMe").Checked);
+                login.Menu.MenuItems[1].MenuItems[0].PerformClick();
+                Assert.Equal(DialogResult.Cancel, login.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void SettingsCancelLeavesThemAndDoneStoresAndWritesThem()
+        {
+            Settings settings = NewSettings("screens-settings.xml");
+            using (Form parent = new Form())
+            using (FrmSettings form = new FrmSettings(settings, parent))
+            {
+                Assert.Equal("60", Find<TextBox>(form, "txtStatusCache").Text);
+                Assert.Equal((int)FrmSettings.syncInterval.fifteenMinutes, Find<ComboBox>(form, "cboSyncInterval").SelectedIndex);
+                Find<TextBox>(form, "txtStatusCache").Text = "25";
+                Find<CheckBox>(form, "chkUseProxy").Checked = true;
+                Find<ComboBox>(form, "cboSyncInterval").SelectedIndex = (int)FrmSettings.syncInterval.hour;
+
+                form.Menu.MenuItems[1].MenuItems[0].PerformClick();
+                Assert.Equal(DialogResult.Cancel, form.DialogResult);
+                Assert.Equal("absent", settings.GetSetting("StatusCache", "absent"));
+
+                form.Menu.MenuItems[0].PerformClick();
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+            }
+
+            Settings again = new Settings("screens-settings.xml");
+            again.Fetch();
+            File.Delete(SettingsFile("screens-settings.xml"));
+            Assert.Equal("25", again.GetSetting("StatusCache", ""));
+            Assert.Equal("1", again.GetSetting("UseProxy", ""));
+            Assert.Equal("3", again.GetSetting("SyncIntervalIndex", ""));
+            Assert.Equal("40404", again.GetSetting("SMSCode", ""));
+            Assert.Equal("0", again.GetSetting("UseSkweezer", ""));
+        }
+
+        [Fact]
+        public void ImageViewerStepsThroughThePicturesWithTheKeysAndSelectsOne()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "screens-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(root, "pics"));
+            foreach (string name in new string[] { "b.PNG", "a.png", "c.png" })
+            {
+                using (Bitmap bitmap = new Bitmap(4, 4))
+                    bitmap.Save(Path.Combine(root, "pics", name));
+            }
+            File.WriteAllText(Path.Combine(root, "pics", "notes.txt"), "not a picture");
+            string deviceRoot = Lookup.FileLocations.DeviceRoot;
+            Lookup.FileLocations.DeviceRoot = root;
+            try
+            {
+                Settings settings = new Settings("screens-viewer.xml");
+                settings.Fetch();
+                settings.SetSetting("ImageDirectory", "/pics");
+                using (Form parent = new Form())
+                using (FrmImageViewer viewer = new FrmImageViewer(settings, parent))
+                {
+                    viewer.Show();
+                    Application.DoEvents();
+                    Label label = Find<Label>(viewer, "lblName");
+                    Assert.Equal("a.png (1/3)", label.Text);
+
+                    // the key-up messages of Right and Left (WM_KEYUP, VK_RIGHT / VK_LEFT)
+                    KeyFilter filter = (KeyFilter)typeof(FrmImageViewer).GetField("keyFilter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+                    Message right = new Message { Msg = 257, WParam = (IntPtr)39 };
+                    Message left = new Message { Msg = 257, WParam = (IntPtr)37 };
+                    Assert.True(filter.PreFilterMessage(ref right));
+                    Assert.Equal("b.PNG (2/3)", label.Text);
+                    filter.PreFilterMessage(ref left);
+                    filter.PreFilterMessage(ref left);
+                    Assert.Equal("c.png (3/3)", label.Text);
+
+                    viewer.Menu.MenuItems[0].PerformClick();
+                    Assert.Equal(DialogResult.OK, viewer.DialogResult);
+                    Assert.Equal(Path.Combine(root, "pics", "c.png"), viewer.FileInformation.FullName);
+                }
+            }
+            finally
+            {
+                Lookup.FileLocations.DeviceRoot = deviceRoot;
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void ItemListSelectsMovesFollowsLinksAndDeletes()
+        {
+            StatusList items = new StatusList(60);
+            for (int i = 0; i < 3; i++)
+            {
+                StatusItem item = new StatusItem();
+                item.Id = (ulong)(i + 1);
+                item.ScreenName = "user" + i;
+                item.Text = "http://example.com/" + i;
+                items.Add(item);
+            }
+
+            using (TestList list = new TestList())
+            {
+                string url = null;
+                list.UrlSelection += delegate(object source, string selected) { url = selected; };
+                list.Size = new Size(176, 164);
+                list.Items = items;
+                Assert.Equal(0, list.SelectedIndex);
+
+                list.Key(Keys.Down);
+                Assert.Same(items[1], list.SelectedItem);
+
+                // row 0 holds the name, then its text "[1]" from the left of the text column
+                list.Tap(170, 2);
+                Assert.Equal(0, list.SelectedIndex);
+                Assert.Null(url);
+                for (int y = 0; y < 36 && url == null; y++)
+                    list.Tap(40, y);
+                Assert.Equal("http://example.com/0", url);
+
+                list.SelectedIndex = 2;
+                list.Delete(2);
+                Assert.Equal(1, list.SelectedIndex);
+                Assert.Equal(2, items.Count);
+            }
+        }
+
+        [Fact]
+        public void NotificationRightKeyRaisesRightSoftKeyClick()
+        {
+            NotificationWithSoftKeys notification = new NotificationWithSoftKeys();
+            notification.Caption = "New Tweets!";
+            notification.Text = "<b>1</b> new tweet!";
+            notification.InitialDuration = 90;
+            notification.LeftSoftKey = new NotificationSoftKey(SoftKeyType.Left, "Close");
+            notification.RightSoftKey = new NotificationSoftKey(SoftKeyType.Right, "Open");
+            object clicked = null;
+            notification.RightSoftKeyClick += delegate(object sender, EventArgs e)
+            {
+                clicked = sender;
+                ((NotificationWithSoftKeys)sender).Dispose();
+            };
+            notification.Visible = true;
+            Application.DoEvents();
+
+            Button button = null;
+            foreach (Form form in Application.OpenForms)
+            {
+                if (form.Controls.Find("btnRight", true).Length > 0)
+                    button = (Button)form.Controls.Find("btnRight", true)[0];
+            }
+            Assert.Equal("Open", button.Text);
+            button.PerformClick();
+            Assert.Same(notification, clicked);
+            Assert.False(notification.Visible);
+        }
+
+        [Fact]
+        public void VolumeComesFromThePhone()
+        {
+            Assert.NotEqual(0, NotificationWithSoftKeys.GetVolume());
+        }
+    }
+}
