@@ -30,6 +30,8 @@ namespace TinyTwitter.Tests
         [Fact]
         public void SettingsAreWrittenAndReadBack()
         {
+            // Settings names its file after the assembly's folder and a backslash, as on the phone.
+            File.Delete(Path.GetDirectoryName(typeof(Settings).Assembly.Location) + "\\settings-test.xml");
             Settings settings = new Settings("settings-test.xml");
             settings.Fetch();
             Assert.Equal("fallback", settings.GetSetting("UserName", "fallback"));

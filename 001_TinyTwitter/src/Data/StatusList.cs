@@ -383,7 +383,7 @@ namespace TinyTwitter.Data
                                     else if (string.Compare(xmlReader.LocalName, "created_at", true) == 0)
                                         newItem.CreatedAt = xmlReader.ReadString();
                                     else if (string.Compare(xmlReader.LocalName, "text", true) == 0)
-                                        newItem.Text = xmlReader.ReadString();
+                                        newItem.Text = HttpUtility.HtmlDecode(xmlReader.ReadString());
                                     else if (string.Compare(xmlReader.LocalName, "source", true) == 0)
                                         newItem.Source = xmlReader.ReadString();
                                     else if (string.Compare(xmlReader.LocalName, "user", true) == 0)
@@ -563,7 +563,7 @@ namespace TinyTwitter.Data
                                     else if (string.Compare(xmlReader.LocalName, "created_at", true) == 0)
                                         newItem.CreatedAt = xmlReader.ReadString();
                                     else if (string.Compare(xmlReader.LocalName, "text", true) == 0)
-                                        newItem.Text = xmlReader.ReadString();
+                                        newItem.Text = HttpUtility.HtmlDecode(xmlReader.ReadString());
                                     else if (string.Compare(xmlReader.LocalName, "source", true) == 0)
                                         newItem.Source = xmlReader.ReadString();
                                     else if (string.Compare(xmlReader.LocalName, "sender", true) == 0)

@@ -156,6 +156,7 @@ namespace TinyTwitter.Data
 
 			String returnvalue = String.Empty;
 			String upback = sr.ReadToEnd();
+			responce.Close();
 			
 			try
 			{
