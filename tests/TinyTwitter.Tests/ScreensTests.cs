@@ -229,6 +229,28 @@ namespace TinyTwitter.Tests
         }
 
         [Fact]
+        public void FindFriendFiltersTheFollowersAndPrefixesTheTweet()
+        {
+            FollowersList followers = new FollowersList(60);
+            followers.AddFollower(new User { Id = 2, Name = "Bob Baker", ScreenName = "bob" });
+            followers.AddFollower(new User { Id = 3, Name = "Carol Chen", ScreenName = "carol" });
+            using (Form parent = new Form())
+            using (FrmFindFriend find = new FrmFindFriend(followers, parent))
+            {
+                find.Show();
+                Find<TextBox>(find, "txtFriendName").Text = "CAR";
+                Assert.Equal("Carol Chen (carol)", Find<ListView>(find, "lstFriends").Items[0].Text);
+                Assert.Single(Find<ListView>(find, "lstFriends").Items);
+                find.Menu.MenuItems[1].MenuItems[0].PerformClick();
+                // The prefix ends with a space, so the tweet's text does not run into the name.
+                Assert.Equal("d carol ", find.MessageText);
+                find.Menu.MenuItems[1].MenuItems[1].PerformClick();
+                Assert.Equal("@carol ", find.MessageText);
+                Assert.False(find.Insert);
+            }
+        }
+
+        [Fact]
         public void VolumeComesFromThePhone()
         {
             Assert.NotEqual(0, NotificationWithSoftKeys.GetVolume());

@@ -253,7 +253,7 @@ namespace TinyTwitter.Client
             if (index >= 0)
             {
                 var item = lstFriends.Items[index];
-                MessageText = "d " + item.Tag;
+                MessageText = "d " + item.Tag + " ";
                 DialogResult = DialogResult.OK;
             }
             else
@@ -303,7 +303,7 @@ namespace TinyTwitter.Client
             if (index >= 0)
             {
                 var item = lstFriends.Items[index];
-                MessageText = "@" + item.Tag;
+                MessageText = "@" + item.Tag + " ";
                 DialogResult = DialogResult.OK;
             }
             else
