@@ -87,7 +87,8 @@ namespace Services
         readonly Dictionary<string, string> versions = new Dictionary<string, string>();
         readonly string mailFolder, mailUser, mailPassword;
         readonly object gate = new object();
-        long lastId = 1000;
+        // Ids grow across restarts too (a hundred a second), since the client keeps the newest id it saw.
+        long lastId = DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond * 100;
         int mailCount;
         string host; // Host header of the request being answered, for the URLs in the answers
         TcpListener http, smtp;
