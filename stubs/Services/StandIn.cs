@@ -4,6 +4,8 @@
 // the HTTP server and the helpers shared by the services.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -231,7 +233,7 @@ namespace Services
                 case "twitpic": return Twitpic(q, rest);
                 case "tinyurl": return Tinyurl(rest, query);
                 case "geonames": return Geonames(rest, qs);
-                case "brightkite": return Brightkite(q, rest, raw);
+                case "brightkite": return Brightkite(q, rest, qs);
                 case "updates":
                     Match v = Regex.Match(rest, @"^versions/(.+)\.xml$");
                     string version;
@@ -249,8 +251,14 @@ namespace Services
             try { pair = Encoding.UTF8.GetString(Convert.FromBase64String(h.Substring(6).Trim())); }
             catch (FormatException) { return null; }
             int colon = pair.IndexOf(':');
-            User u = colon < 0 ? null : users.FirstOrDefault(x => string.Equals(x.Screen, pair.Substring(0, colon), StringComparison.OrdinalIgnoreCase));
-            return u != null && u.Password == pair.Substring(colon + 1) ? u : null;
+            return colon < 0 ? null : Check(pair.Substring(0, colon), pair.Substring(colon + 1));
+        }
+
+        // The user of that screen name (any case) when the password is theirs, else null.
+        User Check(string name, string password)
+        {
+            User u = users.FirstOrDefault(x => string.Equals(x.Screen, name, StringComparison.OrdinalIgnoreCase));
+            return u != null && u.Password == password ? u : null;
         }
 
         // By screen name (any case) or numeric id.
@@ -289,35 +297,17 @@ namespace Services
             return r;
         }
 
-        // A 16x16 PNG filled with a colour derived from the user id, built by hand (stored deflate).
+        // A 16x16 PNG filled with a colour derived from the user id.
         static byte[] Png(int id)
         {
-            const int n = 16, row = 3 * n + 1;
-            byte[] rgb = { (byte)(60 + id * 67 % 180), (byte)(60 + id * 131 % 180), (byte)(60 + id * 197 % 180) };
-            var raw = new byte[n * row];
-            for (int i = 0; i < raw.Length; i++) raw[i] = i % row == 0 ? (byte)0 : rgb[(i % row - 1) % 3];
-            var z = new List<byte> { 0x78, 0x01, 1, (byte)raw.Length, (byte)(raw.Length >> 8), (byte)~raw.Length, (byte)(~raw.Length >> 8) };
-            z.AddRange(raw);
-            uint a = 1, b = 0;
-            foreach (byte x in raw) { a = (a + x) % 65521; b = (b + a) % 65521; }
-            z.AddRange(BE((b << 16) | a));
-            var png = new List<byte> { 137, 80, 78, 71, 13, 10, 26, 10 };
-            Chunk(png, "IHDR", BE(n).Concat(BE(n)).Concat(new byte[] { 8, 2, 0, 0, 0 }));
-            Chunk(png, "IDAT", z);
-            Chunk(png, "IEND", new byte[0]);
-            return png.ToArray();
-        }
-
-        static byte[] BE(uint v) { return new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }; }
-
-        static void Chunk(List<byte> png, string type, IEnumerable<byte> data)
-        {
-            byte[] d = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            png.AddRange(BE((uint)d.Length - 4));
-            png.AddRange(d);
-            uint c = 0xFFFFFFFF;
-            foreach (byte x in d) { c ^= x; for (int k = 0; k < 8; k++) c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1; }
-            png.AddRange(BE(~c));
+            using (var bitmap = new Bitmap(16, 16))
+            using (var stream = new MemoryStream())
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                    g.Clear(Color.FromArgb(60 + id * 67 % 180, 60 + id * 131 % 180, 60 + id * 197 % 180));
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream.ToArray();
+            }
         }
     }
 }

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -39,8 +38,8 @@ namespace Services
             string user, password, message;
             fields.TryGetValue("username", out user);
             fields.TryGetValue("password", out password);
-            User u = users.FirstOrDefault(x => string.Equals(x.Screen, user, StringComparison.OrdinalIgnoreCase));
-            if (u == null || u.Password != password)
+            User u = Check(user, password);
+            if (u == null)
                 return Xml("<rsp stat=\"fail\"><err code=\"1001\" msg=\"Invalid twitter username or password\"/></rsp>");
             if (pic == null || pic.Data.Length == 0)
                 return Xml("<rsp stat=\"fail\"><err code=\"1002\" msg=\"Image not found\"/></rsp>");
@@ -92,7 +91,7 @@ namespace Services
             return Math.Round(2 * 6371 * Math.Asin(Math.Min(1, Math.Sqrt(h))), 3);
         }
 
-        Reply Brightkite(Request q, string rest, string raw)
+        Reply Brightkite(Request q, string rest, Dictionary<string, string> qs)
         {
             User me = SignedIn(q);
             if (me == null) return Challenge("BrightKite API");
@@ -112,10 +111,8 @@ namespace Services
                 mark.Checkins++;
                 return Xml("<checkin>" + E("id", mark.Checkins) + created + "</checkin>");
             }
-            // note[body] is taken from the raw query, bracketed or percent-encoded.
-            Match note = Regex.Match(raw, @"note(\[|%5B)body(\]|%5D)=([^&]*)", RegexOptions.IgnoreCase);
-            string text = WebUtility.UrlDecode(note.Groups[3].Value);
-            if (text.Trim().Length == 0) return Text(400, "Missing note[body]");
+            string text;
+            if (!qs.TryGetValue("note[body]", out text) || text.Trim().Length == 0) return Text(400, "Missing note[body]");
             if (mark == null) marks.Add(mark = new Mark { U = me, P = place });
             mark.Notes.Add(text);
             return Xml("<note>" + E("id", mark.Notes.Count) + E("body", text) + created + "</note>");
