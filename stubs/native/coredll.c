@@ -1,7 +1,6 @@
 /* Stand-in for the phone's coredll.dll: the exports the client's DllImports name. */
-#include <stdint.h>
-#include <stdio.h>
 #include <stdlib.h>
+#include "utf16.h"
 
 #define LMEM_ZEROINIT 0x40
 
@@ -43,22 +42,11 @@ int GetLastError(void)
     return last_error;
 }
 
-/* Prints a UTF-16 string as UTF-8 (the basic plane is enough for file names and addresses). */
-void print_utf16(const uint16_t *s)
-{
-    for (; s && *s; s++) {
-        uint16_t c = *s;
-        if (c < 0x80) putchar(c);
-        else if (c < 0x800) { putchar(0xC0 | (c >> 6)); putchar(0x80 | (c & 0x3F)); }
-        else { putchar(0xE0 | (c >> 12)); putchar(0x80 | ((c >> 6) & 0x3F)); putchar(0x80 | (c & 0x3F)); }
-    }
-}
-
 /* There is no shell to open the file with: the stand-in prints what it would open. */
 int ShellExecuteEx(ShellExecuteInfo *info)
 {
     fputs("ShellExecuteEx: ", stdout);
-    print_utf16(info->lpFile);
+    print_utf16(info->lpFile, utf16_length(info->lpFile));
     putchar('\n');
     fflush(stdout);
     return 1;

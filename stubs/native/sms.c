@@ -1,7 +1,5 @@
 /* Stand-in for the phone's sms.dll: opens a handle and prints each message it would send. */
-#include <stddef.h>
-#include <stdint.h>
-#include <stdio.h>
+#include "utf16.h"
 
 static int handle_value;
 
@@ -9,17 +7,6 @@ intptr_t SmsOpen(const char *protocol, intptr_t modes, intptr_t *handle, intptr_
 {
     *handle = (intptr_t)&handle_value;
     return 0;
-}
-
-/* The UTF-16 text of size bytes, printed as UTF-8. */
-static void print_utf16_n(const uint16_t *s, size_t count)
-{
-    for (size_t i = 0; i < count; i++) {
-        uint16_t c = s[i];
-        if (c < 0x80) putchar(c);
-        else if (c < 0x800) { putchar(0xC0 | (c >> 6)); putchar(0x80 | (c & 0x3F)); }
-        else { putchar(0xE0 | (c >> 12)); putchar(0x80 | ((c >> 6) & 0x3F)); putchar(0x80 | (c & 0x3F)); }
-    }
 }
 
 /* The destination is an SMS_ADDRESS: a 32-bit address type, then the zero-terminated UTF-16 number. */
@@ -30,12 +17,10 @@ intptr_t SmsSendMessage(intptr_t handle, void *smsc, const uint8_t *destination,
     if (handle != (intptr_t)&handle_value || destination == NULL)
         return 0x80070057; /* E_INVALIDARG */
     const uint16_t *number = (const uint16_t *)(destination + 4);
-    size_t length = 0;
-    while (number[length]) length++;
     fputs("SMS to ", stdout);
-    print_utf16_n(number, length);
+    print_utf16(number, utf16_length(number));
     fputs(": ", stdout);
-    print_utf16_n((const uint16_t *)data, size / 2);
+    print_utf16((const uint16_t *)data, size / 2);
     putchar('\n');
     fflush(stdout);
     return 0;

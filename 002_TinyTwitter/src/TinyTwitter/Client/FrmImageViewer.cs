@@ -122,7 +122,7 @@ namespace TinyTwitter.Client
 
         private void FrmImageViewer_Closing(object sender, CancelEventArgs e)
         {
-            ApplicationEx.RemoveMessageFilter(keyFilter);
+            RemoveKeyFilter(sender, e);
             parentForm.Show();
         }
 
