@@ -30,18 +30,14 @@ namespace TinyTwitter.Tests
         [Fact]
         public void SettingsAreWrittenAndReadBack()
         {
-            // Settings names its file after the assembly's folder and a backslash, as on the phone.
-            File.Delete(Path.GetDirectoryName(typeof(Settings).Assembly.Location) + "\\settings-test.xml");
-            Settings settings = new Settings("settings-test.xml");
-            settings.Fetch();
+            Settings settings = ScreensTests.NewSettings("settings-test.xml");
             Assert.Equal("fallback", settings.GetSetting("UserName", "fallback"));
             settings.SetSetting("UserName", "alice");
             settings.SetSetting("RememberMe", "true");
             settings.SetSetting("Password", "");
             settings.UpdateFile();
 
-            Settings again = new Settings("settings-test.xml");
-            again.Fetch();
+            Settings again = ScreensTests.ReadBack("settings-test.xml");
             Assert.Equal("alice", again.GetSetting("UserName", ""));
             Assert.Equal("true", again.GetSetting("RememberMe", ""));
             // An empty value reads as the caller's default.

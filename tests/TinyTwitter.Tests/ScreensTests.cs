@@ -31,7 +31,7 @@ namespace TinyTwitter.Tests
         }
 
         /// <summary>A fetched Settings over a file that does not exist yet, the way Settings names it.</summary>
-        private static Settings NewSettings(string name)
+        internal static Settings NewSettings(string name)
         {
             File.Delete(SettingsFile(name));
             Settings settings = new Settings(name);
@@ -42,6 +42,15 @@ namespace TinyTwitter.Tests
         private static string SettingsFile(string name)
         {
             return Path.GetDirectoryName(typeof(Settings).Assembly.GetModules()[0].FullyQualifiedName) + "\\" + name;
+        }
+
+        /// <summary>What the file holds, read by a fresh Settings; the file is deleted.</summary>
+        internal static Settings ReadBack(string name)
+        {
+            Settings settings = new Settings(name);
+            settings.Fetch();
+            File.Delete(SettingsFile(name));
+            return settings;
         }
 
         [Fact]
@@ -64,9 +73,7 @@ namespace TinyTwitter.Tests
                 Assert.Equal(DialogResult.OK, login.DialogResult);
             }
 
-            Settings again = new Settings("screens-login.xml");
-            again.Fetch();
-            File.Delete(SettingsFile("screens-login.xml"));
+            Settings again = ReadBack("screens-login.xml");
             Assert.Equal("alice", again.GetSetting("UserName", ""));
             Assert.Equal("secret", again.GetSetting("Password", ""));
             Assert.Equal("false", again.GetSetting("RememberMe", ""));
@@ -101,9 +108,7 @@ namespace TinyTwitter.Tests
                 Assert.Equal(DialogResult.OK, form.DialogResult);
             }
 
-            Settings again = new Settings("screens-settings.xml");
-            again.Fetch();
-            File.Delete(SettingsFile("screens-settings.xml"));
+            Settings again = ReadBack("screens-settings.xml");
             Assert.Equal("25", again.GetSetting("StatusCache", ""));
             Assert.Equal("1", again.GetSetting("UseProxy", ""));
             Assert.Equal("3", again.GetSetting("SyncIntervalIndex", ""));
