@@ -59,6 +59,8 @@ namespace TinyTwitter.Tests
             Assert.Equal(2UL, read[0].Id);
             Assert.Equal("bob", read[0].ScreenName);
             Assert.Equal("see [1] and @carol", read[0].Text);
+            // Retweet drafts from the raw text, so the cache keeps the links in it.
+            Assert.Equal("see http://example.org/a and @carol", read[0].RawText);
             Assert.Equal(new[] { "http://example.org/a" }, read[0].Links);
             Assert.Equal(new[] { "carol" }, read[0].Users);
             Assert.Equal(list[1].CreatedAt, read[1].CreatedAt);

@@ -100,9 +100,31 @@ namespace TinyTwitter.Tests
                 Find<CheckBox>(form, "chkUseProxy").Checked = true;
                 Find<ComboBox>(form, "cboSyncInterval").SelectedIndex = (int)FrmSettings.syncInterval.hour;
 
-                form.Menu.MenuItems[1].MenuItems[0].PerformClick();
+                form.Menu.MenuItems[1].MenuItems[1].PerformClick();
                 Assert.Equal(DialogResult.Cancel, form.DialogResult);
                 Assert.Equal("absent", settings.GetSetting("StatusCache", "absent"));
+
+                // Account... opens the sign-in in its Done mode on the same settings.
+                string leftKey = null;
+                EventHandler signIn = null;
+                signIn = delegate
+                {
+                    foreach (Form open in Application.OpenForms)
+                    {
+                        if (!(open is FrmLogin))
+                            continue;
+                        Application.Idle -= signIn;
+                        leftKey = open.Menu.MenuItems[0].Text;
+                        Find<TextBox>(open, "txtUserName").Text = "alice";
+                        Find<TextBox>(open, "txtPassword").Text = "corrected";
+                        open.Menu.MenuItems[0].PerformClick();
+                        return;
+                    }
+                };
+                Application.Idle += signIn;
+                form.Menu.MenuItems[1].MenuItems[0].PerformClick();
+                Assert.Equal("Done", leftKey);
+                Assert.Equal("corrected", settings.GetSetting("Password", ""));
 
                 form.Menu.MenuItems[0].PerformClick();
                 Assert.Equal(DialogResult.OK, form.DialogResult);
@@ -252,6 +274,13 @@ namespace TinyTwitter.Tests
                 find.Menu.MenuItems[1].MenuItems[1].PerformClick();
                 Assert.Equal("@carol ", find.MessageText);
                 Assert.False(find.Insert);
+
+                // With the box empty, the one row left is the hint, which no handler takes.
+                Find<TextBox>(find, "txtFriendName").Text = "";
+                find.DialogResult = DialogResult.None;
+                typeof(FrmFindFriend).GetMethod("lstFriends_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(find, new object[] { null, new KeyEventArgs(Keys.Enter) });
+                Assert.Equal(DialogResult.None, find.DialogResult);
             }
         }
 

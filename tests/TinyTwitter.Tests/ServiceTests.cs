@@ -239,7 +239,7 @@ namespace TinyTwitter.Tests
                 smtp.from = "sender@mail.example";
                 smtp.to.Add("bob@mail.example");
                 smtp.subject = "A picture";
-                smtp.bodyText = "Here it is.";
+                smtp.bodyText = "Note: meet at 3pm\r\nat the cafe";
                 smtp.attachments.Add(attachment);
                 smtp.Send();
                 smtp.Close();
@@ -247,7 +247,8 @@ namespace TinyTwitter.Tests
             string message = File.ReadAllText(Directory.GetFiles(mail).Single());
             Assert.Contains("Subject: A picture", message);
             Assert.Contains("To: bob@mail.example", message);
-            Assert.Contains("Here it is.", message);
+            // The part's headers end with an empty line, so a first line with a colon stays body.
+            Assert.Contains("Content-Type: text/plain\r\n\r\nNote: meet at 3pm\r\nat the cafe", message);
             Assert.Contains("filename=tt-attachment.jpg", message);
             Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(attachment)), message);
             File.Delete(attachment);

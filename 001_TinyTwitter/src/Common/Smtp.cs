@@ -192,12 +192,12 @@ namespace TinyTwitter.Common
 
                 if (bodyHtml != null && bodyHtml.Length > 0){
                     sendString+= "--mailboundary\r\n";
-                    sendString+= "Content-Type: text/html\r\n";
+                    sendString+= "Content-Type: text/html\r\n\r\n";
                     sendString+= bodyHtml + "\r\n";
                 }
                 else{
                     sendString+= "--mailboundary\r\n";
-                    sendString+= "Content-Type: text/plain\r\n";
+                    sendString+= "Content-Type: text/plain\r\n\r\n";
                     sendString+= bodyText + "\r\n";
                 }
 

@@ -207,7 +207,7 @@ namespace TinyTwitter.Data
 		{
 			serializer.Write(this.Id);
 			serializer.Write(this.CreatedAt);
-			serializer.Write(this.Text);
+			serializer.Write(this.RawText);
 			serializer.Write(this.Source);
 			serializer.Write(this.UserId);
 			serializer.Write(this.ScreenName);

@@ -250,7 +250,7 @@ namespace TinyTwitter.Client
             {
                 index = 0;
             }
-            if (index >= 0)
+            if (index >= 0 && lstFriends.Items[index].Tag != null)
             {
                 var item = lstFriends.Items[index];
                 MessageText = "d " + item.Tag + " ";
@@ -276,7 +276,7 @@ namespace TinyTwitter.Client
             {
                 index = 0;
             }
-            if (index >= 0)
+            if (index >= 0 && lstFriends.Items[index].Tag != null)
             {
                 var item = lstFriends.Items[index];
                 MessageText = "@" + item.Tag;
@@ -300,7 +300,7 @@ namespace TinyTwitter.Client
             {
                 index = 0;
             }
-            if (index >= 0)
+            if (index >= 0 && lstFriends.Items[index].Tag != null)
             {
                 var item = lstFriends.Items[index];
                 MessageText = "@" + item.Tag + " ";
@@ -340,7 +340,7 @@ namespace TinyTwitter.Client
                 {
                     index = 0;
                 }
-                if (index >= 0)
+                if (index >= 0 && lstFriends.Items[index].Tag != null)
                 {
                     var item = lstFriends.Items[index];
                     MessageText = "@" + item.Tag;

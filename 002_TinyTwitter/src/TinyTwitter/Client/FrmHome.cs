@@ -1167,6 +1167,7 @@ namespace TinyTwitter.Client
 		{
 			// bring app to the foreground
 			this.Show();
+			this.Activate();
 			((NotificationWithSoftKeys)sender).Dispose();
 			previousNotification = null;
 		}

@@ -27,6 +27,7 @@ namespace TinyTwitter.Client
         private System.Windows.Forms.MainMenu mainMenu;
         private System.Windows.Forms.MenuItem mnuDone;
         private System.Windows.Forms.MenuItem mnuMenu;
+        private System.Windows.Forms.MenuItem mnuAccount;
         private System.Windows.Forms.MenuItem mnuCancel;
         private System.Windows.Forms.CheckBox chkUseProxy;
         private System.Windows.Forms.Label lblProxyIP;
@@ -99,6 +100,16 @@ namespace TinyTwitter.Client
             DialogResult = DialogResult.OK;
         }
 
+        /// <summary>
+        /// The sign-in in its second mode, on the same settings, so a wrong user name or password
+        /// can be corrected; the next update signs in with what was entered.
+        /// </summary>
+        private void mnuAccount_Click(object sender, EventArgs e)
+        {
+            FrmLogin login = new FrmLogin(ref settings, false);
+            login.ShowDialog();
+        }
+
         private void mnuCancel_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.Cancel;
@@ -120,6 +131,7 @@ namespace TinyTwitter.Client
             this.mainMenu = new System.Windows.Forms.MainMenu();
             this.mnuDone = new System.Windows.Forms.MenuItem();
             this.mnuMenu = new System.Windows.Forms.MenuItem();
+            this.mnuAccount = new System.Windows.Forms.MenuItem();
             this.mnuCancel = new System.Windows.Forms.MenuItem();
             this.chkUseProxy = new System.Windows.Forms.CheckBox();
             this.lblProxyIP = new System.Windows.Forms.Label();
@@ -152,8 +164,14 @@ namespace TinyTwitter.Client
             // 
             // mnuMenu
             // 
+            this.mnuMenu.MenuItems.Add(this.mnuAccount);
             this.mnuMenu.MenuItems.Add(this.mnuCancel);
             this.mnuMenu.Text = "Menu";
+            // 
+            // mnuAccount
+            // 
+            this.mnuAccount.Text = "Account...";
+            this.mnuAccount.Click += new System.EventHandler(this.mnuAccount_Click);
             // 
             // mnuCancel
             // 
