@@ -231,6 +231,26 @@ namespace TinyTwitter.Tests
         {
             string attachment = Path.Combine(Path.GetTempPath(), "tt-attachment.jpg");
             File.WriteAllBytes(attachment, new byte[] { 1, 2, 3, 250, 251, 252 });
+            string message = SendMail(attachment);
+            Assert.Contains("Subject: A picture", message);
+            Assert.Contains("To: bob@mail.example", message);
+            // The part's headers end with an empty line, so a first line with a colon stays body.
+            Assert.Contains("--mailboundary\r\nContent-Type: text/plain\r\n\r\nNote: meet at 3pm\r\nat the cafe", message);
+            Assert.Contains("filename=tt-attachment.jpg", message);
+            Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(attachment)), message);
+            File.Delete(attachment);
+        }
+
+        [Fact]
+        public void MailWithoutAttachmentEndsItsHeadersBeforeTheBody()
+        {
+            string message = SendMail();
+            Assert.DoesNotContain("mailboundary", message);
+            Assert.EndsWith("From: sender@mail.example\r\nContent-Type: text/plain\r\n\r\nNote: meet at 3pm\r\nat the cafe\r\n\r\n", message);
+        }
+
+        private string SendMail(params string[] attachments)
+        {
             using (StandIn mailServer = new StandIn(DataFile, mail))
             {
                 mailServer.Start(FreePort(), 25);
@@ -240,18 +260,11 @@ namespace TinyTwitter.Tests
                 smtp.to.Add("bob@mail.example");
                 smtp.subject = "A picture";
                 smtp.bodyText = "Note: meet at 3pm\r\nat the cafe";
-                smtp.attachments.Add(attachment);
+                smtp.attachments.AddRange(attachments);
                 smtp.Send();
                 smtp.Close();
             }
-            string message = File.ReadAllText(Directory.GetFiles(mail).Single());
-            Assert.Contains("Subject: A picture", message);
-            Assert.Contains("To: bob@mail.example", message);
-            // The part's headers end with an empty line, so a first line with a colon stays body.
-            Assert.Contains("Content-Type: text/plain\r\n\r\nNote: meet at 3pm\r\nat the cafe", message);
-            Assert.Contains("filename=tt-attachment.jpg", message);
-            Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(attachment)), message);
-            File.Delete(attachment);
+            return File.ReadAllText(Directory.GetFiles(mail).Single());
         }
     }
 }

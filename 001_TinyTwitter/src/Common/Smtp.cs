@@ -188,15 +188,14 @@ namespace TinyTwitter.Common
                 {
                     sendString += "Mime-Version: 1.0\r\nContent-Type: MULTIPART/MIXED; BOUNDARY=\"mailboundary\";\r\n charset=\"iso-8859-1\"\r\n";
                     sendString+= "\r\n";
+                    sendString+= "--mailboundary\r\n";
                 }
 
                 if (bodyHtml != null && bodyHtml.Length > 0){
-                    sendString+= "--mailboundary\r\n";
                     sendString+= "Content-Type: text/html\r\n\r\n";
                     sendString+= bodyHtml + "\r\n";
                 }
                 else{
-                    sendString+= "--mailboundary\r\n";
                     sendString+= "Content-Type: text/plain\r\n\r\n";
                     sendString+= bodyText + "\r\n";
                 }
