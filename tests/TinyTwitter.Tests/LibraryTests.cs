@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -85,6 +86,20 @@ namespace TinyTwitter.Tests
         }
 
         [Fact]
+        public void ArraysInsideACachedListKeepTheirLengths()
+        {
+            MemoryStream stream = new MemoryStream();
+            BinarySerializer serializer = new BinarySerializer(stream);
+            serializer.Write(new List<object> { new byte[] { 1, 2, 3 }, new[] { 'a', 'b' }, "after" });
+            serializer.Flush();
+            stream.Position = 0;
+            IList<object> read = new BinaryDeserializer(stream).ReadList<object>();
+            Assert.Equal(new byte[] { 1, 2, 3 }, read[0]);
+            Assert.Equal(new[] { 'a', 'b' }, read[1]);
+            Assert.Equal("after", read[2]);
+        }
+
+        [Fact]
         public void ACorruptCacheFileIsClearedAndDeleted()
         {
             string file = Path.GetTempFileName();
@@ -111,6 +126,8 @@ namespace TinyTwitter.Tests
             Assert.Equal("@alice look http://a.example/x?y=1 and https://b.example, @carol_2!", item.RawText);
             Assert.Equal(new[] { "http://a.example/x?y=1", "https://b.example," }, item.Links);
             Assert.Equal(new[] { "alice", "carol_2" }, item.Users);
+            Assert.False(item.Equals(null));
+            Assert.False(item.Equals("bob"));
 
             item.Source = "<a href=\"http://tinytwitter.example\">tinytwitter</a>";
             Assert.Equal("tinytwitter", item.Source);

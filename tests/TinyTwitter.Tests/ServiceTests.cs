@@ -118,6 +118,10 @@ namespace TinyTwitter.Tests
             TwitterAPI.SendUpdate("bob", "bobpass", "again", "", -1);
             Assert.True(bobs.UpdateUserTimeline("alice", "secret", "bob", "", -1));
             Assert.Equal(new[] { "again", "Reading the notes at [1] before lunch", "An old post from twenty days ago" }, bobs.Select(s => s.Text));
+            // A cache smaller than the posts that arrive keeps the newest.
+            StatusList small = new StatusList(ref followers, 1);
+            Assert.True(small.UpdateUserTimeline("alice", "secret", "bob", "", -1));
+            Assert.Equal(new[] { "again" }, small.Select(s => s.Text));
         }
 
         [Fact]
@@ -147,6 +151,10 @@ namespace TinyTwitter.Tests
 
             TwitterAPI.SendLocation("alice", "secret", "", -1, "Near 400 Pine St (47.606 -122.332)");
             Assert.Contains("<location>Near 400 Pine St (47.606 -122.332)</location>", TwitterAPI.GetUserTimeline("bob", "bobpass", "alice", "", -1));
+            // Over a kilobyte of two-byte characters and spaces: the answer is read in blocks.
+            string far = string.Concat(Enumerable.Repeat("é ", 700)).Trim();
+            TwitterAPI.SendLocation("alice", "secret", "", -1, far);
+            Assert.Contains("<location>" + far + "</location>", TwitterAPI.GetUserTimeline("bob", "bobpass", "alice", "", -1));
         }
 
         [Fact]
@@ -179,6 +187,8 @@ namespace TinyTwitter.Tests
                 Assert.StartsWith(host + "/twitpic/", url);
                 Assert.Equal(File.ReadAllBytes(picture), new WebClient().DownloadData(url));
             }
+            // The upload has let go of the file.
+            using (new FileStream(picture, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             TwitPicException failed = Assert.Throws<TwitPicException>(() => TwitPicAPI.Upload("alice", "wrong", "", -1, picture, "x"));
             Assert.StartsWith("TwitPic Error: ", failed.Message);
             File.Delete(picture);
@@ -231,7 +241,7 @@ namespace TinyTwitter.Tests
         {
             string attachment = Path.Combine(Path.GetTempPath(), "tt-attachment.jpg");
             File.WriteAllBytes(attachment, new byte[] { 1, 2, 3, 250, 251, 252 });
-            string message = SendMail(attachment);
+            string message = SendMail("Note: meet at 3pm\r\nat the cafe", attachment);
             Assert.Contains("Subject: A picture", message);
             Assert.Contains("To: bob@mail.example", message);
             // The part's headers end with an empty line, so a first line with a colon stays body.
@@ -244,12 +254,19 @@ namespace TinyTwitter.Tests
         [Fact]
         public void MailWithoutAttachmentEndsItsHeadersBeforeTheBody()
         {
-            string message = SendMail();
+            string message = SendMail("Note: meet at 3pm\r\nat the cafe");
             Assert.DoesNotContain("mailboundary", message);
             Assert.EndsWith("From: sender@mail.example\r\nContent-Type: text/plain\r\n\r\nNote: meet at 3pm\r\nat the cafe\r\n\r\n", message);
         }
 
-        private string SendMail(params string[] attachments)
+        [Fact]
+        public void MailKeepsALineOfADotAndLatinText()
+        {
+            string message = SendMail("Menu:\r\n.\r\ncafé crème");
+            Assert.EndsWith("Content-Type: text/plain\r\n\r\nMenu:\r\n.\r\ncafé crème\r\n\r\n", message);
+        }
+
+        private string SendMail(string body, params string[] attachments)
         {
             using (StandIn mailServer = new StandIn(DataFile, mail))
             {
@@ -257,14 +274,16 @@ namespace TinyTwitter.Tests
                 Smtp smtp = new Smtp();
                 smtp.server = "127.0.0.1";
                 smtp.from = "sender@mail.example";
+                smtp.user = "sender@mail.example";
+                smtp.password = "SMTP_PASSWORD";
                 smtp.to.Add("bob@mail.example");
                 smtp.subject = "A picture";
-                smtp.bodyText = "Note: meet at 3pm\r\nat the cafe";
+                smtp.bodyText = body;
                 smtp.attachments.AddRange(attachments);
                 smtp.Send();
                 smtp.Close();
             }
-            return File.ReadAllText(Directory.GetFiles(mail).Single());
+            return File.ReadAllText(Directory.GetFiles(mail).Single(), System.Text.Encoding.GetEncoding(28591));
         }
     }
 }

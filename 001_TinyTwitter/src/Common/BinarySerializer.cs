@@ -162,12 +162,14 @@ namespace TinyTwitter.Common
 
                 case "Byte[]":
                     Write((byte) 16);
-                    base.Write((byte[]) obj);
+                    // Through BinaryWriter, so the override with its length prefix is called and
+                    // not Write<T>(ICollection<T>).
+                    ((BinaryWriter) this).Write((byte[]) obj);
                     return;
 
                 case "Char[]":
                     Write((byte) 17);
-                    base.Write((char[]) obj);
+                    ((BinaryWriter) this).Write((char[]) obj);
                     return;
 
                 default:

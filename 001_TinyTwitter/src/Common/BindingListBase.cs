@@ -44,7 +44,7 @@ namespace TinyTwitter.Common
 					}
 					catch(Exception ex)
 					{
-					    this.Items.Clear();
+					    this.Clear();
 						status = false;
 					}
 				}

@@ -30,7 +30,7 @@ namespace TinyTwitter.Common
 
         public static string Convert(DateTime dt)
         {
-            return dt.ToString(
+            return dt.ToUniversalTime().ToString(
                 CultureInfo.InvariantCulture.DateTimeFormat.RFC1123Pattern);
         }
     }

@@ -136,7 +136,7 @@ namespace TinyTwitter.Common
 					writer.WriteString(settingsCollection.GetKey(i));
 					writer.WriteEndAttribute();
 					writer.WriteStartAttribute("value", string.Empty);
-					writer.WriteString(settingsCollection.Get(i));
+					writer.WriteString(settingsCollection.GetValues(i)[0]);
 					writer.WriteEndAttribute();
 					writer.WriteEndElement();
 				}

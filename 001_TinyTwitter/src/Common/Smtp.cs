@@ -18,6 +18,8 @@ namespace TinyTwitter.Common
         public string bodyText;
         public string bodyHtml;
         public string server;
+        public string user;
+        public string password;
     	private StringBuilder sb = new StringBuilder(); //holds the attachments, encoded as Base64
 
         public Smtp() 
@@ -57,7 +59,7 @@ namespace TinyTwitter.Common
                     throw new SmtpException(recString);
 
                 //Base64 encode user ID
-                sendString = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("sender@mail.example")) + "\r\n";
+                sendString = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(user)) + "\r\n";
 
                 Write(sendString);
                 recString = Response();
@@ -65,7 +67,7 @@ namespace TinyTwitter.Common
                     throw new SmtpException(recString);
 
                 //Base64 encode password
-                sendString = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("SMTP_PASSWORD")) + "\r\n";
+                sendString = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(password)) + "\r\n";
 
                 Write(sendString);
                 recString = Response();
@@ -200,7 +202,8 @@ namespace TinyTwitter.Common
                     sendString+= bodyText + "\r\n";
                 }
 
-                Write(sendString);
+                // A line that starts with a dot gets a second one, so it can't end the data early.
+                Write(sendString.Replace("\r\n.", "\r\n.."));
 
                 if (attachments.Count > 0)
                 {
@@ -229,7 +232,8 @@ namespace TinyTwitter.Common
 
         public void Write(string message)
         {
-            ASCIIEncoding encoder = new ASCIIEncoding();
+            // iso-8859-1, the charset that a mail with attachments declares.
+            Encoding encoder = Encoding.GetEncoding("iso-8859-1");
             byte[] buffer= new byte[1024];
             buffer = encoder.GetBytes(message);
             NetworkStream stream = GetStream();

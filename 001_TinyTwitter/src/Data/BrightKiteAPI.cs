@@ -74,21 +74,23 @@ namespace TinyTwitter.Data
 				stream		= webResponce.GetResponseStream();
 		
 				byte[] buffer	= new byte[1024];
+				// One decoder for the whole body, so a character split between two chunks stays whole.
+				Decoder decoder	= System.Text.Encoding.UTF8.GetDecoder();
+				char[] chars	= new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
 				int count	= 0;
 				int totalCount = 0;
 				
 				count		= stream.Read(buffer, 0, 1024);
-				string txt = System.Text.Encoding.UTF8.GetString(buffer, 0, count);
-				// Each 1024 byte chunk is decoded and trimmed on its own. A multi-byte character
-				// split across a chunk boundary may decode wrongly.
-				response.Append(txt.Trim());
+				string txt = new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
+				// Chunks are appended as they are; only the whole text is trimmed.
+				response.Append(txt);
 				totalCount += count;
 				while (count > 0)
 				{
 					count			= stream.Read(buffer, 0, 1024);
-					txt				= System.Text.Encoding.UTF8.GetString(buffer, 0, count);
-					response.Append(txt.Trim());
+					txt				= new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
+					response.Append(txt);
 				}
 			}
 			catch(System.Net.WebException webEx)
@@ -103,6 +105,7 @@ namespace TinyTwitter.Data
 					// 304 Not Modified counts as no data, not as an error.
 					if ( httpResponse.StatusCode == HttpStatusCode.NotModified)
 					{
+						httpResponse.Close();
 						return string.Empty;
 					}
 					
@@ -116,6 +119,7 @@ namespace TinyTwitter.Data
 					{
 						ex = new Exception ("Check your connection!" );
 					}
+					httpResponse.Close();
 				}
 				else
 				{
@@ -151,7 +155,7 @@ namespace TinyTwitter.Data
 				}
 			}
 			
-			return response.ToString();
+			return response.ToString().Trim();
 		}
 
 		/// <summary>
@@ -177,6 +181,7 @@ namespace TinyTwitter.Data
 				}
 				
 				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
+				webResponce.Close();
 			}
 			catch(System.Net.WebException webEx)
 			{
@@ -196,6 +201,7 @@ namespace TinyTwitter.Data
 					{
 						ex = new Exception ("Check your connection!" );
 					}
+					httpResponse.Close();
 				}
 				else
 				{
@@ -245,6 +251,7 @@ namespace TinyTwitter.Data
 				}
 				
 				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
+				webResponce.Close();
 			}
 			catch(System.Net.WebException webEx)
 			{
@@ -264,6 +271,7 @@ namespace TinyTwitter.Data
 					{
 						ex = new Exception ("Check your connection!" );
 					}
+					httpResponse.Close();
 				}
 				else
 				{

@@ -85,23 +85,25 @@ namespace TinyTwitter.Data
                     httpStream = httpResponse.GetResponseStream();
 
                     byte[] bResponse = new byte[1024];
+                    // One decoder for the whole body, so a character split between two chunks stays whole.
+                    Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                    char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
                     int charsRead = 0;
 
                     int readCount = 0;
 
-                    // Reads in 1024-byte chunks until Read returns 0, trimming each chunk before
-                    // appending it.
+                    // Reads in 1024-byte chunks until Read returns 0; only the whole text is trimmed.
                     charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                    result.Append(resString.Trim());
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    result.Append(resString);
 
                     readCount += charsRead;
                     while (charsRead > 0)
                     {
                         charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                        result.Append(resString.Trim());
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        result.Append(resString);
                     }
                 }
             }
@@ -170,7 +172,7 @@ namespace TinyTwitter.Data
                 }
             }
 
-            return result.ToString();
+            return result.ToString().Trim();
         }
 
         /// <summary>
@@ -220,21 +222,24 @@ namespace TinyTwitter.Data
                     httpStream = httpResponse.GetResponseStream();
 
                     byte[] bResponse = new byte[1024];
+                    // One decoder for the whole body, so a character split between two chunks stays whole.
+                    Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                    char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
                     int charsRead = 0;
 
                     int readCount = 0;
 
                     charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                    result.Append(resString.Trim());
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    result.Append(resString);
 
                     readCount += charsRead;
                     while (charsRead > 0)
                     {
                         charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                        result.Append(resString.Trim());
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        result.Append(resString);
                     }
                 }
             }
@@ -301,7 +306,7 @@ namespace TinyTwitter.Data
                 }
             }
 
-            return result.ToString();
+            return result.ToString().Trim();
         }
 
         /// <summary>
@@ -351,21 +356,24 @@ namespace TinyTwitter.Data
                     httpStream = httpResponse.GetResponseStream();
 
                     byte[] bResponse = new byte[1024];
+                    // One decoder for the whole body, so a character split between two chunks stays whole.
+                    Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
+                    char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
                     int charsRead = 0;
 
                     int readCount = 0;
 
                     charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                    result.Append(resString.Trim());
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    result.Append(resString);
 
                     readCount += charsRead;
                     while (charsRead > 0)
                     {
                         charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = System.Text.Encoding.UTF8.GetString(bResponse, 0, charsRead);
-                        result.Append(resString.Trim());
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        result.Append(resString);
                     }
                 }
             }
@@ -432,7 +440,7 @@ namespace TinyTwitter.Data
                 }
             }
 
-            return result.ToString();
+            return result.ToString().Trim();
         }
     }
 }

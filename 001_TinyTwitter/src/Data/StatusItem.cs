@@ -13,13 +13,16 @@ namespace TinyTwitter.Data
 	/// </summary>
 	public class StatusItem : IBinaryObject
 	{
+	    // One default picture shared by every item that has no profile image yet.
+	    private static readonly Bitmap DefaultImage = new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(Lookup.Resources.DefaultProfileImage));
+
 	    public StatusItem()
 	    {
 	        this._type		= -1;
 	        this._createdAt = DateTime.MinValue.ToString("r");
 	        this._users		= new List<string>();
 	        this._links		= new List<string>();
-	        this.Image		= new Bitmap(Assembly.GetExecutingAssembly().GetManifestResourceStream(Lookup.Resources.DefaultProfileImage));
+	        this.Image		= DefaultImage;
 
 	    }
 	    
@@ -27,13 +30,17 @@ namespace TinyTwitter.Data
 	    {
 	        StatusItem other = obj as StatusItem;
 
-	        // A null or non-StatusItem argument throws here instead of returning false.
-	        if (other.Id == this.Id)
+	        if (other != null && other.Id == this.Id)
 	        {
 	            return true;
 	        }
 
 	        return false;
+	    }
+
+	    public override int GetHashCode()
+	    {
+	        return this.Id.GetHashCode();
 	    }
 
 	    private int _type;
@@ -86,14 +93,18 @@ namespace TinyTwitter.Data
 			    //clean the text up
 			    //1. URLs
 				this._rawText = this._text = value.Trim();
+				this._links.Clear();
+				this._users.Clear();
 						
 				string cleanUpRegex			= @"http(s)?://([\w-]+\.)+[\S-]+(/[\w- ./?%&=]*)?";
 				Regex rgxCleanUP			= new Regex(cleanUpRegex, RegexOptions.IgnoreCase | RegexOptions.Multiline);
 				int i						= 1;
 				foreach (Match match in rgxCleanUP.Matches(this._text))
 				{
-					// Replace swaps every copy of a URL, so a URL repeated in the text shares one
-					// number but is added to Links twice.
+					// Replace swaps every copy of a URL, so a URL repeated in the text keeps its
+					// one number and entry in Links.
+					if (this._links.Contains(match.Value))
+						continue;
 					this._text				= this._text.Replace(match.Value, "[" + i.ToString() + "]");
 					this._links.Add(match.Value);
 					i++;
@@ -168,8 +179,7 @@ namespace TinyTwitter.Data
 					}
 					else
 					{
-						// Under a minute, the fractional seconds are printed unrounded.
-						string getONLYSECS = ts.TotalSeconds + "";
+						string getONLYSECS = Math.Floor(ts.TotalSeconds) + "";
 						ret = ret + getONLYSECS + " secs ago";
 					}
 				}

@@ -150,8 +150,8 @@ namespace TinyTwitter.Data
                             // Inserting at index i keeps the new posts in response order ahead of
                             // the older ones. When the count goes past cacheSize the last entry is
                             // dropped; for example, with cacheSize 60, 58 cached and 5 new, three
-                            // old entries are removed.
-                            for (int i = 0; i < newItems.Count; i++)
+                            // old entries are removed. New posts past cacheSize are not inserted.
+                            for (int i = 0; i < newItems.Count && i < this.cacheSize; i++)
                             {
                                 this.Items.Insert(i, newItems.Items[i]);
 
@@ -287,13 +287,12 @@ namespace TinyTwitter.Data
                                     mostRecentTimelineTweetTimeStamp = newItems.Items[0].CreatedAt;
                                 }
 
-                                for (int i = 0; i < newItems.Count; i++)
+                                for (int i = 0; i < newItems.Count && i < this.cacheSize; i++)
                                 {
                                     this.Items.Insert(i, newItems.Items[i]);
 
-                                    // This merge uses a fixed cap of 60 instead of cacheSize.
-                                    if (this.Items.Count > 60)
-                                        this.Items.RemoveAt(60);
+                                    if (this.Items.Count > this.cacheSize)
+                                        this.Items.RemoveAt(this.cacheSize);
                                 }
                             }
                         }

@@ -144,6 +144,7 @@ namespace TinyTwitter.Data
 			int bytesRead = 0;                                   
 			while ( (bytesRead = filestream.Read(buffer, 0, buffer.Length))  != 0 )
 				requestStream.Write(buffer, 0, bytesRead) ;
+			filestream.Close() ;
 
 			// Write out the trailing boundary
 			requestStream.Write(boundaryBytes, 0, boundaryBytes.Length) ;
@@ -339,9 +340,9 @@ namespace TinyTwitter.Data
 				NameValueCollection nvc = new NameValueCollection();
 				
 				FileInfo fInfo			= new FileInfo(imageName);
-				// Strips the leading dot from the extension. A file with no extension leaves
-				// Extension empty, and Substring(1, -1) then throws.
-				string mimeType			= MimeType(fInfo.Extension.Substring(1, fInfo.Extension.Length-1));
+				// Strips the leading dot from the extension and lowercases it; a file with no
+				// extension gives an empty one.
+				string mimeType			= MimeType(fInfo.Extension.TrimStart('.').ToLower());
 
 				response = UploadFileEx(imageName, TinyTwitter.Common.Lookup.ServiceAddresses.TwitPic + "/api/upload", "media", mimeType, nvc, userName, password, "tinytwitter", message);
 			}

@@ -163,20 +163,23 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
-				// The body is read in 1 KB blocks and each block decoded as UTF-8 on its own.
+				// The body is read in 1 KB blocks and decoded as UTF-8; only the whole text is trimmed.
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				// The loop ends when Read returns 0; that final empty read appends an empty
 				// string.
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}
 			}
 			catch (System.Net.WebException we)
@@ -227,7 +230,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 		
 		/// <summary>
@@ -278,17 +281,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}
 			}
 			catch (System.Net.WebException we)
@@ -329,7 +335,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 		
 		/// <summary>
@@ -372,17 +378,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}					
 			}
 			catch (System.Net.WebException we)
@@ -423,7 +432,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 		
 		/// <summary>
@@ -470,17 +479,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}
 		   }
 		   catch (System.Net.WebException we)
@@ -521,7 +533,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 		
 		/// <summary>
@@ -568,17 +580,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}					
 			}
 			catch (System.Net.WebException we)
@@ -619,7 +634,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 		
 		/// <summary>
@@ -638,9 +653,8 @@ namespace TinyTwitter.Data
 			Stream _RecivedHTTPWebStream = null;
 			try 
 			{
-				// The text is HTML-encoded first and the result then URL-encoded, so "&" is sent
-				// as the encoded form of "&amp;".
-				string newUpdate = TinyTwitter.Common.HttpUtility.HtmlEncode(update);
+				// The text is sent as typed, URL-encoded.
+				string newUpdate = update;
 				// The status travels in the query string of a POST that has no body.
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(
 										TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/update.xml?status=" + 
@@ -788,17 +802,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}					
 			}
 			catch (System.Net.WebException we)
@@ -839,7 +856,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();			
+			return _StringBuilder.ToString().Trim();			
 		}
 
 		/// <summary>
@@ -876,17 +893,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}					
 			}
 			catch (System.Net.WebException we)
@@ -927,7 +947,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 
 		/// <summary>
@@ -962,17 +982,20 @@ namespace TinyTwitter.Data
 				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
+				// One decoder for the whole body, so a character split between two blocks stays whole.
+				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
+				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
 				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-				string BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-				_StringBuilder.Append(BlockText.Trim());
+				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
-					BlockText = ASCIIEncoding.UTF8.GetString(BytesRX, 0, BytesProcessed);
-					_StringBuilder.Append(BlockText.Trim());                     
+					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
+					_StringBuilder.Append(BlockText);                     
 				}					
 			}
 			catch (System.Net.WebException we)
@@ -1013,7 +1036,7 @@ namespace TinyTwitter.Data
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 			}
-			return _StringBuilder.ToString();
+			return _StringBuilder.ToString().Trim();
 		}
 	}
 }

@@ -275,7 +275,9 @@ namespace TinyTwitter.Data
 
                 // The date is set only after the Bitmap decodes, so a failed download leaves it
                 // unchanged and the next FetchProfileImage tries again.
-                _image = new Bitmap(httpStream);
+                // A copy, since a bitmap needs its stream for as long as it lives.
+                using (Bitmap downloaded = new Bitmap(httpStream))
+                    _image = new Bitmap(downloaded);
 
                 _imageFetchedDate = DateTime.Now;
 
@@ -331,7 +333,9 @@ namespace TinyTwitter.Data
             {
                 if (File.Exists(System.IO.Path.Combine(FileLocations.ProfileImageFolder, _id + ".png")))
                 {
-                    _image = new Bitmap(System.IO.Path.Combine(FileLocations.ProfileImageFolder, _id + ".png"));
+                    // A copy, so the file is not held open and can be saved over.
+                    using (Bitmap stored = new Bitmap(System.IO.Path.Combine(FileLocations.ProfileImageFolder, _id + ".png")))
+                        _image = new Bitmap(stored);
                     retVal = true;
                 }
             }
