@@ -1,8 +1,12 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
+using Services;
 using TalmeLio.TinyTwitter.Utils;
 using TinyTwitter.Client;
 using TinyTwitter.Common;
@@ -51,6 +55,124 @@ namespace TinyTwitter.Tests
             settings.Fetch();
             File.Delete(SettingsFile(name));
             return settings;
+        }
+
+        /// <summary>The web services' stand-in on a free port, with the addresses pointed at it.</summary>
+        private static StandIn StartStandIn()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            StandIn standIn = new StandIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"), Path.GetTempPath());
+            standIn.Start(port, 0);
+            Lookup.ServiceAddresses.Twitter = "http://127.0.0.1:" + port + "/twitter";
+            Lookup.ServiceAddresses.GeoNames = "http://127.0.0.1:" + port + "/geonames";
+            return standIn;
+        }
+
+        /// <summary>A home screen that is never shown (showing it starts the sign-in), signed in as alice.</summary>
+        private static FrmHome NewHome(string settingsName)
+        {
+            FrmHome home = new FrmHome();
+            home.MySettings = NewSettings(settingsName);
+            home.MySettings.SetSetting("UserName", "alice");
+            home.MySettings.SetSetting("Password", "secret");
+            home.MySettings.SetSetting("FetchProfileImages", "0");
+            return home;
+        }
+
+        private static object Field(object form, string name)
+        {
+            return form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        [Fact]
+        public void HomeSyncOnTheWorkerDoesNotWaitForTheScreenWhileHoldingItsLock()
+        {
+            using (StandIn standIn = StartStandIn())
+            using (FrmHome home = NewHome("screens-home.xml"))
+            {
+                IntPtr handle = home.Handle;
+                MethodInfo fetch = typeof(FrmHome).GetMethod("FetchTimeline", BindingFlags.NonPublic | BindingFlags.Instance);
+                // It ends on the inbox, which only the start-up builds.
+                Thread worker = new Thread(() => { try { fetch.Invoke(home, new object[] { true, false }); } catch (Exception) { } });
+                worker.IsBackground = true;
+                worker.Start();
+                // The screen pumps nothing, as while a menu handler (Delete, Favorite) waits for the lock.
+                while (worker.IsAlive && Monitor.TryEnter(home))
+                    Monitor.Exit(home);
+                bool free = Monitor.TryEnter(home, 3000);
+                if (free)
+                    Monitor.Exit(home);
+                for (DateTime end = DateTime.Now.AddSeconds(10); worker.IsAlive && DateTime.Now < end; Thread.Sleep(10))
+                    Application.DoEvents();
+                Assert.True(free);
+                Assert.Equal(5, ((StatusList)Field(home, "_timeline")).Count);
+            }
+            ReadBack("screens-home.xml");
+        }
+
+        [Fact]
+        public void HomePopUpRingsUnderAnOrdinaryProfileAndIsSilentUnderSilent()
+        {
+            using (FrmHome home = NewHome("screens-popup.xml"))
+            {
+                try
+                {
+                    typeof(FrmHome).GetField("formActivated", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(home, false);
+                    typeof(FrmHome).GetField("_newTweetCount", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(home, 2);
+                    Environment.SetEnvironmentVariable("PHONE_PROFILE", "Normal");
+                    home.ShowNotifications();
+                    NotificationWithSoftKeys shown = (NotificationWithSoftKeys)Field(home, "previousNotification");
+                    Assert.True(shown != null && shown.Visible);
+                    Assert.False(shown.Silent);
+
+                    Environment.SetEnvironmentVariable("PHONE_PROFILE", "Silent");
+                    home.ShowNotifications();
+                    Assert.True(((NotificationWithSoftKeys)Field(home, "previousNotification")).Silent);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("PHONE_PROFILE", null);
+                    ((NotificationWithSoftKeys)Field(home, "previousNotification"))?.Dispose();
+                }
+            }
+            ReadBack("screens-popup.xml");
+        }
+
+        [Fact]
+        public void ListWithoutAListFetchesTheUserTimeline()
+        {
+            using (StandIn standIn = StartStandIn())
+            using (FrmHome home = NewHome("screens-list.xml"))
+            using (FrmList list = new FrmList(home, FrmList.UPDATE_TYPE.userTimeline, "bob", null, new FollowersList(60), false))
+            {
+                // Load's fetch, from below: Load reports a failure in a message box.
+                typeof(FrmList).GetMethod("Fetch", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, null);
+                StatusList items = Find<ItemList>(list, "lstList").Items;
+                Assert.NotEmpty(items);
+                Assert.All(items, item => Assert.Equal("bob", item.ScreenName));
+            }
+            ReadBack("screens-list.xml");
+        }
+
+        [Fact]
+        public void LocationFindAddressFillsTheAddressAndRestoresTheCursor()
+        {
+            Settings settings = NewSettings("screens-location.xml");
+            using (StandIn standIn = StartStandIn())
+            using (Form parent = new Form())
+            using (FrmLocation location = new FrmLocation(settings, parent))
+            {
+                // the fix the GPS gave
+                typeof(FrmLocation).GetField("latitude", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(location, "47.6062");
+                typeof(FrmLocation).GetField("longitude", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(location, "-122.3321");
+                location.Menu.MenuItems[1].MenuItems[0].MenuItems[2].PerformClick();
+                Assert.Equal("Near 400 Pine St Seattle Washington US (47.606 -122.332)", location.MyLocation);
+                Assert.Equal(Cursors.Default, Cursor.Current);
+            }
+            ReadBack("screens-location.xml");
         }
 
         [Fact]

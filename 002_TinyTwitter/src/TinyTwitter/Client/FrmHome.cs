@@ -559,7 +559,7 @@ namespace TinyTwitter.Client
                 seed = String.Format("Retweet @{0} {1}", si.ScreenName, si.RawText);
                 if (seed.Length > 140)
                 {
-                    seed = seed.Substring(0, seed.Length - 3) + "...";
+                    seed = seed.Substring(0, 137) + "...";
                 }
                 ShowUpdateForm(String.Empty, seed);
             }
@@ -929,7 +929,8 @@ namespace TinyTwitter.Client
 
 			// Serializes timeline changes against delete, favorite and image updates. This method
 			// is reached from the UI thread (manual update) and from the worker thread, so UI work
-			// is marshalled with Invoke when not on _formThread.
+			// is posted with BeginInvoke when not on _formThread: the worker must not wait for the
+			// UI thread while it holds the lock the UI thread's handlers take.
 			lock (this)
 			{
 				// update the timeline
@@ -945,8 +946,8 @@ namespace TinyTwitter.Client
 	            if (!_formThread.Equals(Thread.CurrentThread))
 	            {
 	                if (newTweetLength > 0)
-	                    this.Invoke(new EventHandler(BuildTemplates));
-	                this.Invoke(new EventHandler(RefreshUI));
+	                    this.BeginInvoke(new EventHandler(BuildTemplates));
+	                this.BeginInvoke(new EventHandler(RefreshUI));
 	            }
 	            else
 	            {
@@ -1205,8 +1206,8 @@ namespace TinyTwitter.Client
 				}
 				else
 				{
-					// do not do notification
-					return;
+					// any other profile rings, so the pop-up is not silent
+					silent = false;
 				}
 			}
 			catch

@@ -329,6 +329,8 @@ namespace TinyTwitter.Client
 
         private void Fetch()
         {
+            if (_list == null)
+                _list = new StatusList(ref followers, lstList.CacheSize);
             string userName = _frmHome.MySettings.GetSetting("UserName", "<Username>");            
             string password = _frmHome.MySettings.GetSetting("Password", "");            
             string useProxy = _frmHome.MySettings.GetSetting("UseProxy", "0");

@@ -414,6 +414,7 @@ namespace TinyTwitter.Client
                 Cursor.Current = Cursors.WaitCursor;
                 GeoLocate();
                 lblStatus.Text = "Address lookup complete.";
+                Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)
             {

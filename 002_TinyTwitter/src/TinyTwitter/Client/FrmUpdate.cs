@@ -258,9 +258,9 @@ namespace TinyTwitter.Client
                     string imageURL = string.Empty;
                     if (imageFileInfo != null)
                     {
-                        // The upload gets an empty address and -1 instead of the proxy values, and
-                        // only the typed text without the prefix.
-                        imageURL = TwitPicAPI.Upload(userName, password, string.Empty, -1, imageFileInfo.FullName, txtInput.Text);
+                        // The upload gets the same proxy values as the update, and only the typed
+                        // text without the prefix.
+                        imageURL = TwitPicAPI.Upload(userName, password, proxyAddress, proxyPort, imageFileInfo.FullName, txtInput.Text);
                     }
 
                     //If sending text AND image, embed URL
