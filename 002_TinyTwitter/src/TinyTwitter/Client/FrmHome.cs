@@ -430,7 +430,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not check for a new version: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -491,7 +494,10 @@ namespace TinyTwitter.Client
                         }
 					}
 					catch (Exception ex)
-					{ }
+					{
+						Cursor.Current = Cursors.Default;
+						MessageBox.Show("Could not tweet your location: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -586,7 +592,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not delete this tweet: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -613,7 +622,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not delete the timeline: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -1311,6 +1323,8 @@ namespace TinyTwitter.Client
 
                         previousNotification = softkeyNotification;
                     }
+                    else if (softkeyNotification != null)
+                        softkeyNotification.Dispose();
                 }
                 catch
                 {
@@ -1395,6 +1409,8 @@ namespace TinyTwitter.Client
 
                         previousNotification = softkeyNotification;
                     }
+                    else if (softkeyNotification != null)
+                        softkeyNotification.Dispose();
                 }
                 catch
                 {
@@ -1508,6 +1524,7 @@ namespace TinyTwitter.Client
 				
 				dialogActivated = true;
 				frmUpdate.ShowDialog();
+				frmUpdate.Dispose();
             }
 			catch(Exception ex)
 			{

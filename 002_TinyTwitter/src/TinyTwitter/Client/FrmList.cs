@@ -140,6 +140,9 @@ namespace TinyTwitter.Client
         {
             // Closing this form always shows the home form again, whatever the dialog result.
             _frmHome.Show();             
+            _frmHome.NewDirectMessage -= new FrmHome.NewDirectMessageEvent(frmHome_NewDirectMessage);
+            if (frmUpdate != null)
+                frmUpdate.Dispose();
         }
 
         private void FrmList_Deactivate(object sender, EventArgs e)
@@ -262,6 +265,8 @@ namespace TinyTwitter.Client
             }
             catch (Exception eI)
             {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show("Could not delete this message: " + eI.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
             }
             finally
             {
@@ -288,6 +293,8 @@ namespace TinyTwitter.Client
             }
             catch (Exception eI)
             {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show("Could not delete the inbox: " + eI.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
             }
             finally
             {

@@ -202,11 +202,15 @@ namespace TinyTwitter.Client
 
                 //Open messaging to the short code with message, then clear text input box
                 SMS.SendMessage(shortCode, message);
-                // This runs only after SendMessage returns. If it throws, the error is swallowed
-                // and the text is kept.
+                // This runs only after SendMessage returns. If it throws, the error is shown and
+                // the text is kept.
                 txtInput.Text = string.Empty;
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show(exc.Message, "SMS Failed", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+            }
             finally
             {
                 Cursor.Current = Cursors.Default;
@@ -349,6 +353,7 @@ namespace TinyTwitter.Client
                     HandleOptions();
                 }
             }
+            frmFindFriend.Dispose();
 
             txtInput.Focus();
         }
