@@ -430,7 +430,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not check for a new version: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -491,7 +494,10 @@ namespace TinyTwitter.Client
                         }
 					}
 					catch (Exception ex)
-					{ }
+					{
+						Cursor.Current = Cursors.Default;
+						MessageBox.Show("Could not tweet your location: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -559,7 +565,7 @@ namespace TinyTwitter.Client
                 seed = String.Format("Retweet @{0} {1}", si.ScreenName, si.RawText);
                 if (seed.Length > 140)
                 {
-                    seed = seed.Substring(0, seed.Length - 3) + "...";
+                    seed = seed.Substring(0, 137) + "...";
                 }
                 ShowUpdateForm(String.Empty, seed);
             }
@@ -586,7 +592,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not delete this tweet: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -613,7 +622,10 @@ namespace TinyTwitter.Client
 
 			}
 			catch (Exception ex)
-			{ }
+			{
+				Cursor.Current = Cursors.Default;
+				MessageBox.Show("Could not delete the timeline: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+			}
 			finally
 			{
 				Cursor.Current = Cursors.Default;
@@ -929,7 +941,8 @@ namespace TinyTwitter.Client
 
 			// Serializes timeline changes against delete, favorite and image updates. This method
 			// is reached from the UI thread (manual update) and from the worker thread, so UI work
-			// is marshalled with Invoke when not on _formThread.
+			// is posted with BeginInvoke when not on _formThread: the worker must not wait for the
+			// UI thread while it holds the lock the UI thread's handlers take.
 			lock (this)
 			{
 				// update the timeline
@@ -945,8 +958,8 @@ namespace TinyTwitter.Client
 	            if (!_formThread.Equals(Thread.CurrentThread))
 	            {
 	                if (newTweetLength > 0)
-	                    this.Invoke(new EventHandler(BuildTemplates));
-	                this.Invoke(new EventHandler(RefreshUI));
+	                    this.BeginInvoke(new EventHandler(BuildTemplates));
+	                this.BeginInvoke(new EventHandler(RefreshUI));
 	            }
 	            else
 	            {
@@ -1205,8 +1218,8 @@ namespace TinyTwitter.Client
 				}
 				else
 				{
-					// do not do notification
-					return;
+					// any other profile rings, so the pop-up is not silent
+					silent = false;
 				}
 			}
 			catch
@@ -1310,6 +1323,8 @@ namespace TinyTwitter.Client
 
                         previousNotification = softkeyNotification;
                     }
+                    else if (softkeyNotification != null)
+                        softkeyNotification.Dispose();
                 }
                 catch
                 {
@@ -1394,6 +1409,8 @@ namespace TinyTwitter.Client
 
                         previousNotification = softkeyNotification;
                     }
+                    else if (softkeyNotification != null)
+                        softkeyNotification.Dispose();
                 }
                 catch
                 {
@@ -1507,6 +1524,7 @@ namespace TinyTwitter.Client
 				
 				dialogActivated = true;
 				frmUpdate.ShowDialog();
+				frmUpdate.Dispose();
             }
 			catch(Exception ex)
 			{

@@ -202,11 +202,15 @@ namespace TinyTwitter.Client
 
                 //Open messaging to the short code with message, then clear text input box
                 SMS.SendMessage(shortCode, message);
-                // This runs only after SendMessage returns. If it throws, the error is swallowed
-                // and the text is kept.
+                // This runs only after SendMessage returns. If it throws, the error is shown and
+                // the text is kept.
                 txtInput.Text = string.Empty;
             }
-            catch (Exception) { }
+            catch (Exception exc)
+            {
+                Cursor.Current = Cursors.Default;
+                MessageBox.Show(exc.Message, "SMS Failed", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+            }
             finally
             {
                 Cursor.Current = Cursors.Default;
@@ -258,9 +262,9 @@ namespace TinyTwitter.Client
                     string imageURL = string.Empty;
                     if (imageFileInfo != null)
                     {
-                        // The upload gets an empty address and -1 instead of the proxy values, and
-                        // only the typed text without the prefix.
-                        imageURL = TwitPicAPI.Upload(userName, password, string.Empty, -1, imageFileInfo.FullName, txtInput.Text);
+                        // The upload gets the same proxy values as the update, and only the typed
+                        // text without the prefix.
+                        imageURL = TwitPicAPI.Upload(userName, password, proxyAddress, proxyPort, imageFileInfo.FullName, txtInput.Text);
                     }
 
                     //If sending text AND image, embed URL
@@ -349,6 +353,7 @@ namespace TinyTwitter.Client
                     HandleOptions();
                 }
             }
+            frmFindFriend.Dispose();
 
             txtInput.Focus();
         }
