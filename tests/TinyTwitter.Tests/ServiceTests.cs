@@ -191,6 +191,9 @@ namespace TinyTwitter.Tests
             using (new FileStream(picture, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
             TwitPicException failed = Assert.Throws<TwitPicException>(() => TwitPicAPI.Upload("alice", "wrong", "", -1, picture, "x"));
             Assert.StartsWith("TwitPic Error: ", failed.Message);
+            // With a proxy set, the upload goes through it: the stand-in answers for the host asked for.
+            Lookup.ServiceAddresses.TwitPic = "http://twitpic.invalid/twitpic";
+            Assert.StartsWith("http://twitpic.invalid/twitpic/", TwitPicAPI.Upload("alice", "secret", "127.0.0.1", new Uri(host).Port, picture, "via proxy"));
             File.Delete(picture);
         }
 
@@ -233,7 +236,7 @@ namespace TinyTwitter.Tests
         public void VersionCheckReadsThePublishedVersion()
         {
             Assert.Equal("1.0.1", TwitterAPI.GetCurrentVersion("windows_mobile").ToString());
-            Assert.Equal("0.0.0", TwitterAPI.GetCurrentVersion("unknown").ToString());
+            Assert.Equal("Check your connection", Assert.Throws<Exception>(() => TwitterAPI.GetCurrentVersion("unknown")).Message);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace TinyTwitter.Data
 		/// returns the mediaurl text, or an empty string when the reply is empty or has no
 		/// mediaurl.
 		/// </summary>
-		public static string UploadFileEx(string uploadfile, string url, string fileFormName, string contenttype, NameValueCollection querystring, string userName, string password, string source, string message) 
+		public static string UploadFileEx(string uploadfile, string url, string fileFormName, string contenttype, NameValueCollection querystring, string userName, string password, string source, string message, string proxyIP, int proxyPort) 
 		{
 			// A null or empty form field name falls back to "file", and an empty content type to a
 			// generic binary type.
@@ -65,6 +65,10 @@ namespace TinyTwitter.Data
 			HttpWebRequest webrequest = (HttpWebRequest)WebRequest.Create(uri) ;
 			webrequest.ContentType = "multipart/form-data; boundary=" + boundary;
 			webrequest.Method = "POST";
+			if ((proxyIP.Length > 0) && (proxyPort >= 0))
+			{
+				webrequest.Proxy = new WebProxy(proxyIP, proxyPort);
+			}
 
 			// Build up the post message header
 			StringBuilder sb = new StringBuilder() ;
@@ -344,7 +348,7 @@ namespace TinyTwitter.Data
 				// extension gives an empty one.
 				string mimeType			= MimeType(fInfo.Extension.TrimStart('.').ToLower());
 
-				response = UploadFileEx(imageName, TinyTwitter.Common.Lookup.ServiceAddresses.TwitPic + "/api/upload", "media", mimeType, nvc, userName, password, "tinytwitter", message);
+				response = UploadFileEx(imageName, TinyTwitter.Common.Lookup.ServiceAddresses.TwitPic + "/api/upload", "media", mimeType, nvc, userName, password, "tinytwitter", message, proxyIP, proxyPort);
 			}
 			catch(System.Net.WebException webEx)
 			{

@@ -28,8 +28,8 @@ namespace TinyTwitter.Data
 		/// <returns>TinyTwitter.Common.Data.Version object</returns>
 		public static TinyTwitter.Common.Data.Version GetCurrentVersion(string type)
 		{
-			// A freshly constructed Version is returned unchanged when anything below fails,
-			// because the catch block swallows every exception.
+			// Any failure below is thrown as "Check your connection", so the caller does not take
+			// the empty Version for the published one.
 			TinyTwitter.Common.Data.Version version = new TinyTwitter.Common.Data.Version();			
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
@@ -74,8 +74,7 @@ namespace TinyTwitter.Data
 						}
 								
 						// Expects at least three dot-separated integers, e.g. "1.4.12" gives Major
-						// 1, Minor 4, Build 12; fewer parts or non-numeric text end in the default
-						// Version.
+						// 1, Minor 4, Build 12; fewer parts or non-numeric text end in the catch.
 						string[] RawVersion = XMLData.Split('.');
 						version.Major = Convert.ToInt32(RawVersion[0]);
 						version.Minor = Convert.ToInt32(RawVersion[1]);
@@ -85,6 +84,7 @@ namespace TinyTwitter.Data
 			}
 			catch (System.Exception ex)
 			{
+				throw new Exception("Check your connection");
 			}
 			finally
 			{

@@ -1097,8 +1097,8 @@ namespace TinyTwitter.Client
 		{
 			string updateLabel = "Please update your timeline";
 			// A worked example of the label: 3725 seconds gives "1 hrs, 2 mins ago", and 125
-			// seconds gives "2 mins, 5 secs ago". Under a minute the raw TotalSeconds is shown
-			// with its fraction. A clock that moved backwards gives "0 secs ago".
+			// seconds gives "2 mins, 5 secs ago". Under a minute the whole seconds are shown. A
+			// clock that moved backwards gives "0 secs ago".
 			if (_lastSync.CompareTo(DateTime.MinValue) != 0)
 			{
 				updateLabel = "updated ";
@@ -1121,7 +1121,7 @@ namespace TinyTwitter.Client
 				}
 				else
 				{
-					string tsStr = ts.TotalSeconds + "";
+					string tsStr = Math.Floor(ts.TotalSeconds) + "";
 					updateLabel += tsStr + " secs ago";
 				}
 			}
