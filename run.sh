@@ -5,7 +5,7 @@
 set -e
 cd "$(dirname "$0")"
 root=$(pwd)
-dotnet build 002_TinyTwitter/TinyTwitter.csproj
+dotnet build TinyTwitter/TinyTwitter.csproj
 dotnet build stubs/Services/Services.csproj
 
 services=stubs/Services/bin/Debug/net48
@@ -13,7 +13,7 @@ mono "$services/Services.exe" "${1:-8080}" "${2:-25}" "$root/$services/mail" &
 standin=$!
 trap 'kill $standin 2>/dev/null' EXIT
 
-bin=002_TinyTwitter/bin/Debug/net48
+bin=TinyTwitter/bin/Debug/net48
 [ -f "$bin/AppConfig.xml" ] || cp stubs/AppConfig.xml "$bin/AppConfig.xml"
 cd "$bin"
 MONO_IOMAP=all mono TinyTwitter.exe
