@@ -4,7 +4,7 @@
 
 #define LMEM_ZEROINIT 0x40
 
-/* Same field order and types as ShellExecuteInfo in Monkeys.cs. */
+/* Same field order and types as ShellExecuteInfo in Shell.cs. */
 typedef struct {
     uint32_t cbSize;
     uint32_t fMask;
