@@ -223,13 +223,13 @@ namespace TinyTwitter.Tests
         [Fact]
         public void BrightKiteCheckinsAndNotesShowInThePlacemarks()
         {
-            BrightKiteAPI.Ckeckin("bob", "bobpass", "", -1, "3");
+            BrightKiteAPI.Checkin("bob", "bobpass", "", -1, "3");
             BrightKiteAPI.SendNote("bob", "bobpass", "", -1, "3", "rain & more rain");
             string placemarks = BrightKiteAPI.GetPlacemarks("bob", "bobpass", "", -1);
             Assert.Contains("<name>Vancouver</name>", placemarks);
             Assert.Contains("<checkins>1</checkins>", placemarks);
             Assert.Contains("<notes>1</notes>", placemarks);
-            Assert.Equal(Invalid, Assert.Throws<Exception>(() => BrightKiteAPI.Ckeckin("bob", "bobpass", "", -1, "99")).Message);
+            Assert.Equal(Invalid, Assert.Throws<Exception>(() => BrightKiteAPI.Checkin("bob", "bobpass", "", -1, "99")).Message);
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace TinyTwitter.Data
 		public static string GetPlacemarks(string userName, string password, string proxyIP, int proxyPort)
 		{
 			HttpWebRequest webRequest = null;
-			HttpWebResponse webResponce = null;
+			HttpWebResponse webResponse = null;
 			Stream stream				= null;
 			StringBuilder response		= new StringBuilder();
 			Timer apiTimer				= null;
@@ -70,8 +70,8 @@ namespace TinyTwitter.Data
 				// The backup timer fires at 1.5 times the timeout, which is 90000 ms, and runs
 				// once.
 				apiTimer	= new Timer(APITimeoutHandler, webRequest, System.Convert.ToInt32(Convert.ToInt32(API_TIMEOUT * 1.5)), -1) ;					
-				webResponce	= (HttpWebResponse)webRequest.GetResponse();
-				stream		= webResponce.GetResponseStream();
+				webResponse	= (HttpWebResponse)webRequest.GetResponse();
+				stream		= webResponse.GetResponseStream();
 		
 				byte[] buffer	= new byte[1024];
 				// One decoder for the whole body, so a character split between two chunks stays whole.
@@ -149,9 +149,9 @@ namespace TinyTwitter.Data
 					webRequest.Abort();
 				}
 				
-				if (webResponce != null)
+				if (webResponse != null)
 				{
-					webResponce.Close();
+					webResponse.Close();
 				}
 			}
 			
@@ -162,7 +162,7 @@ namespace TinyTwitter.Data
 		/// POSTs a check-in to placeId. Success is only that no exception was thrown, and the
 		/// response body is ignored.
 		/// </summary>
-		public static void Ckeckin(string userName, string password, string proxyIP, int proxyPort, string placeId)
+		public static void Checkin(string userName, string password, string proxyIP, int proxyPort, string placeId)
 		{
 			HttpWebRequest webRequest	= null;
 			Stream stream				= null;
@@ -180,8 +180,8 @@ namespace TinyTwitter.Data
 					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
 				}
 				
-				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
-				webResponce.Close();
+				HttpWebResponse webResponse	= (HttpWebResponse)webRequest.GetResponse();
+				webResponse.Close();
 			}
 			catch(System.Net.WebException webEx)
 			{
@@ -250,8 +250,8 @@ namespace TinyTwitter.Data
 					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
 				}
 				
-				HttpWebResponse webResponce	= (HttpWebResponse)webRequest.GetResponse();
-				webResponce.Close();
+				HttpWebResponse webResponse	= (HttpWebResponse)webRequest.GetResponse();
+				webResponse.Close();
 			}
 			catch(System.Net.WebException webEx)
 			{

@@ -14,9 +14,9 @@ namespace TinyTwitter.Data
 
 		private int cacheSize = 60;
 
-		public FollowersList(int caceSize)
+		public FollowersList(int cacheSize)
 		{
-			cacheSize = caceSize;
+			this.cacheSize = cacheSize;
 		}
 		
 		/// <summary>

@@ -155,13 +155,13 @@ namespace TinyTwitter.Data
 			requestStream.Flush() ;
 			requestStream.Close() ;
 
-			WebResponse responce = webrequest.GetResponse() ;
-			Stream s = responce.GetResponseStream() ;
+			WebResponse response = webrequest.GetResponse() ;
+			Stream s = response.GetResponseStream() ;
 			StreamReader sr = new StreamReader(s);
 
 			String returnvalue = String.Empty;
 			String upback = sr.ReadToEnd();
-			responce.Close();
+			response.Close();
 			
 			try
 			{

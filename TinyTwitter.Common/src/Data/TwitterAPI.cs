@@ -33,7 +33,7 @@ namespace TinyTwitter.Data
 			TinyTwitter.Common.Data.Version version = new TinyTwitter.Common.Data.Version();			
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StreamReader _StreamReader = null;
 			try
 			{
@@ -47,8 +47,8 @@ namespace TinyTwitter.Data
 				_HTTPWebRequest.Method = "GET";
 				_HTTPWebRequest.Timeout = API_TIMEOUT;
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
-				_StreamReader = new System.IO.StreamReader(	_RecivedHTTPWebStream );
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_StreamReader = new System.IO.StreamReader(	_ReceivedHTTPWebStream );
 				string XMLData = _StreamReader.ReadToEnd();
 				using (StringReader _StringReader = new StringReader(XMLData))
 				{
@@ -92,8 +92,8 @@ namespace TinyTwitter.Data
 				// succeeded; the request is aborted last.
 				if (_StreamReader != null)
 					_StreamReader.Close();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebResponse != null)
 					_HTTPWebResponse.Close();
 				if (_HTTPWebRequest != null)
@@ -128,7 +128,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try
@@ -160,7 +160,7 @@ namespace TinyTwitter.Data
 				// the whole download.
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -169,7 +169,7 @@ namespace TinyTwitter.Data
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
 				// The body is read in 1 KB blocks and decoded as UTF-8; only the whole text is trimmed.
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
@@ -177,7 +177,7 @@ namespace TinyTwitter.Data
 				// string.
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}
@@ -221,8 +221,8 @@ namespace TinyTwitter.Data
 				// request is torn down.
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				// Aborting after a successful read releases the connection; it has no effect on
 				// the text already collected.
 				if (_HTTPWebRequest != null)
@@ -248,7 +248,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -278,7 +278,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -286,13 +286,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}
@@ -328,8 +328,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -352,7 +352,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -375,7 +375,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -383,13 +383,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}					
@@ -425,8 +425,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -450,7 +450,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -476,7 +476,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -484,13 +484,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}
@@ -526,8 +526,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -551,7 +551,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -577,7 +577,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -585,13 +585,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}					
@@ -627,8 +627,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -650,7 +650,7 @@ namespace TinyTwitter.Data
 										string proxyIP, int proxyPort) 
 		{
 			HttpWebRequest _HTTPWebRequest = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			try 
 			{
 				// The text is sent as typed, URL-encoded.
@@ -698,8 +698,8 @@ namespace TinyTwitter.Data
 			}
 			finally
 			{
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 			}
@@ -718,7 +718,7 @@ namespace TinyTwitter.Data
 										string proxyIP, int proxyPort, string location)
 		{
 			HttpWebRequest _HTTPWebRequest = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			try 
 			{
 				// location is passed through as given, URL-encoded, e.g. "47.6,-122.3"; no format
@@ -761,8 +761,8 @@ namespace TinyTwitter.Data
 			}
 			finally
 			{
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 			}
@@ -776,7 +776,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -799,7 +799,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -807,13 +807,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}					
@@ -849,8 +849,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -867,7 +867,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -890,7 +890,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -898,13 +898,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}					
@@ -940,8 +940,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)
@@ -957,7 +957,7 @@ namespace TinyTwitter.Data
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
-			Stream _RecivedHTTPWebStream = null;
+			Stream _ReceivedHTTPWebStream = null;
 			StringBuilder _StringBuilder = new StringBuilder();
 			Timer _Timer = null;
 			try 
@@ -979,7 +979,7 @@ namespace TinyTwitter.Data
 				}
 				_Timer = new Timer(new TimerCallback(APITimeoutHandler),_HTTPWebRequest, 90000 , System.Threading.Timeout.Infinite );
 				_HTTPWebResponse = (HttpWebResponse)_HTTPWebRequest.GetResponse();					
-				_RecivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
+				_ReceivedHTTPWebStream = _HTTPWebResponse.GetResponseStream();
 				const int KBSIZE = 1024;
 				byte[] BytesRX = new byte[KBSIZE];
 				// One decoder for the whole body, so a character split between two blocks stays whole.
@@ -987,13 +987,13 @@ namespace TinyTwitter.Data
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
 				int TotalSize = 0;
-				BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
 				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
-					BytesProcessed = _RecivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
+					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 					BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 					_StringBuilder.Append(BlockText);                     
 				}					
@@ -1029,8 +1029,8 @@ namespace TinyTwitter.Data
 			{
 				if (_Timer != null)
 					_Timer.Dispose();
-				if (_RecivedHTTPWebStream != null)
-					_RecivedHTTPWebStream.Close();
+				if (_ReceivedHTTPWebStream != null)
+					_ReceivedHTTPWebStream.Close();
 				if (_HTTPWebRequest != null)
 					_HTTPWebRequest.Abort();
 				if (_HTTPWebResponse != null)

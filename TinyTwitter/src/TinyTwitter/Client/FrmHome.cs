@@ -904,7 +904,7 @@ namespace TinyTwitter.Client
             shell.Execute(urlToNavigateTo);
 		}
 
-		private void FetchTimeline(bool intialFetch, bool fetchInbox)
+		private void FetchTimeline(bool initialFetch, bool fetchInbox)
 		{
             int newTweetLength = 0;
 			string username = _settings.GetSetting("UserName", "<Username>");
@@ -965,12 +965,12 @@ namespace TinyTwitter.Client
 	            {
 	                if (newTweetLength > 0)
 	                    this.lstTimeline.BuildTemplates();
-	                RefreshUI(intialFetch);
+	                RefreshUI(initialFetch);
 	            }
 			}
 
 			// update the inbox (direct messages)
-			if (fetchInbox && !intialFetch)
+			if (fetchInbox && !initialFetch)
 			{	
                 // replies first so we
                 // do not play a sound if just a reply comes in
@@ -1014,7 +1014,7 @@ namespace TinyTwitter.Client
 			}
 
 			// show notifications after we are done -- but only when configured to do so
-			if (!intialFetch)
+			if (!initialFetch)
 			{
                 if (!_formThread.Equals(Thread.CurrentThread))
                 {
