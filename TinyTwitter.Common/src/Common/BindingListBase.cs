@@ -5,10 +5,7 @@ using System.IO;
 
 namespace TinyTwitter.Common
 {
-	/// <summary>
-	/// The type parameter named IBinaryObject is a type parameter, not the interface.
-	/// </summary>
-	public class BindingListBase<IBinaryObject> : BindingList<IBinaryObject>
+	public class BindingListBase<T> : BindingList<T>
 	{
 		public void Serialize(string filename)
 		{
@@ -35,8 +32,8 @@ namespace TinyTwitter.Common
 				    try
 				    {
 						BinaryDeserializer deserializer = new BinaryDeserializer(stream);
-						IList<IBinaryObject> toAdd = deserializer.ReadList<IBinaryObject>();
-						foreach (IBinaryObject item in toAdd)
+						IList<T> toAdd = deserializer.ReadList<T>();
+						foreach (T item in toAdd)
 						{
 							this.Add(item);
 						}

@@ -125,13 +125,13 @@ namespace TinyTwitter.Data
 									}
 								}
 								
-								User statusItem		= new User(ImageWriterLock, cacheSize);
-								statusItem.Id		= id;
-								statusItem.Name		= name;
-								statusItem.ScreenName = screenName;
-								statusItem.ProfileImageUrl = imageUrl;
+								User follower		= new User(ImageWriterLock, cacheSize);
+								follower.Id		= id;
+								follower.Name		= name;
+								follower.ScreenName = screenName;
+								follower.ProfileImageUrl = imageUrl;
 								
-								this.AddFollower(statusItem);
+								this.AddFollower(follower);
 							}
 						}
 					}

@@ -89,20 +89,20 @@ namespace TinyTwitter.Data
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
-                    int charsRead = 0;
+                    int bytesRead = 0;
 
                     int readCount = 0;
 
                     // Reads in 1024-byte chunks until Read returns 0; only the whole text is trimmed.
-                    charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    bytesRead = httpStream.Read(bResponse, 0, 1024);
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += charsRead;
-                    while (charsRead > 0)
+                    readCount += bytesRead;
+                    while (bytesRead > 0)
                     {
-                        charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        bytesRead = httpStream.Read(bResponse, 0, 1024);
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                         result.Append(resString);
                     }
                 }
@@ -226,19 +226,19 @@ namespace TinyTwitter.Data
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
-                    int charsRead = 0;
+                    int bytesRead = 0;
 
                     int readCount = 0;
 
-                    charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    bytesRead = httpStream.Read(bResponse, 0, 1024);
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += charsRead;
-                    while (charsRead > 0)
+                    readCount += bytesRead;
+                    while (bytesRead > 0)
                     {
-                        charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        bytesRead = httpStream.Read(bResponse, 0, 1024);
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                         result.Append(resString);
                     }
                 }
@@ -360,19 +360,19 @@ namespace TinyTwitter.Data
                     Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
                     char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
-                    int charsRead = 0;
+                    int bytesRead = 0;
 
                     int readCount = 0;
 
-                    charsRead = httpStream.Read(bResponse, 0, 1024);
-                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                    bytesRead = httpStream.Read(bResponse, 0, 1024);
+                    string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += charsRead;
-                    while (charsRead > 0)
+                    readCount += bytesRead;
+                    while (bytesRead > 0)
                     {
-                        charsRead = httpStream.Read(bResponse, 0, 1024);
-                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, charsRead, chars, 0));
+                        bytesRead = httpStream.Read(bResponse, 0, 1024);
+                        resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                         result.Append(resString);
                     }
                 }

@@ -167,15 +167,15 @@ namespace TinyTwitter.Data
 					if (ts.TotalSeconds > 3600)
 					{
 						// 5000 seconds gives "1 hrs, 23 mins ago".
-						double getHours = ts.TotalSeconds / 3600;
-						double getMins =  (ts.TotalSeconds % 3600) / 60;
-						ret = ret + Math.Floor(getHours) + " hrs, " + Math.Floor(getMins) + " mins ago";
+						double hours = ts.TotalSeconds / 3600;
+						double mins =  (ts.TotalSeconds % 3600) / 60;
+						ret = ret + Math.Floor(hours) + " hrs, " + Math.Floor(mins) + " mins ago";
 					}
 					else if (ts.TotalSeconds > 60)
 					{
-						double getMins =  ts.TotalSeconds / 60;
-						double getSecs =  (ts.TotalSeconds % 60);
-						ret = ret + Math.Floor(getMins) + " mins, " + Math.Floor(getSecs) + " secs ago";
+						double mins =  ts.TotalSeconds / 60;
+						double secs =  (ts.TotalSeconds % 60);
+						ret = ret + Math.Floor(mins) + " mins, " + Math.Floor(secs) + " secs ago";
 					}
 					else
 					{

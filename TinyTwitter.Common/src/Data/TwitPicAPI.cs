@@ -160,15 +160,15 @@ namespace TinyTwitter.Data
 			StreamReader sr = new StreamReader(s);
 
 			String returnvalue = String.Empty;
-			String upback = sr.ReadToEnd();
+			String responseText = sr.ReadToEnd();
 			response.Close();
 			
 			try
 			{
 				// An empty reply body skips parsing and returns an empty string.
-				if(upback.Length > 0)
+				if(responseText.Length > 0)
 				{
-					using (StringReader sReader = new StringReader(upback))
+					using (StringReader sReader = new StringReader(responseText))
 					{
 						XmlTextReader reader = null;
 						try

@@ -134,18 +134,18 @@ namespace TinyTwitter.Data
 			try
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
+				int callCount = 0;
 				// If the call count cannot be read it stays 0, so the request goes ahead.
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
 				// During a call no request is made and the empty string is returned, the same
 				// result as a 304 below, so callers cannot tell the two apart.
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 										
 				// userId goes into the query string without encoding.
-				string friendUpdateURL = 	TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/user_timeline.xml?" + 
+				string userTimelineURL = 	TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/user_timeline.xml?" + 
 					"id=" + userId;
-				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(friendUpdateURL);
+				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(userTimelineURL);
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
 				_HTTPWebRequest.Timeout = API_TIMEOUT;				
 				
@@ -254,10 +254,10 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 				
 				// Without a since value the URL carries no query string and the service decides
 				// how many updates to send.
@@ -358,14 +358,14 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 
 				// lite=true is sent on every call; there is no since parameter for this list.
-				String friendTimeLineURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/friends.xml?lite=true";					
-				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(friendTimeLineURL);
+				String friendsURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/friends.xml?lite=true";					
+				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(friendsURL);
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
 				_HTTPWebRequest.Timeout = API_TIMEOUT;			
 
@@ -456,10 +456,10 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 				
 				string repliesURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/replies.xml";
 				if (since.Length > 0)
@@ -557,10 +557,10 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 				
 				string inboxURL = TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/direct_messages.xml";
 				if (since.Length > 0)
@@ -772,7 +772,7 @@ namespace TinyTwitter.Data
 		/// Marks a status as a favourite and returns the service's XML reply, or the empty string
 		/// during a call or on 304.
 		/// </summary>
-		public static string Favorite(string userName, string password, string proxyIP, int proxyPort, string statusIdToFollow)
+		public static string Favorite(string userName, string password, string proxyIP, int proxyPort, string statusId)
 		{
 			HttpWebRequest _HTTPWebRequest = null;
 			HttpWebResponse _HTTPWebResponse = null;
@@ -782,13 +782,13 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 
 				// The status id becomes a path segment and is inserted without encoding.
-				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/favorites/create/{0}.xml", statusIdToFollow);
+				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/favorites/create/{0}.xml", statusId);
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(url);
 				_HTTPWebRequest.Method = "POST";			
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);
@@ -873,10 +873,10 @@ namespace TinyTwitter.Data
 			try 
 			{
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 
 				// The user name becomes a path segment and is inserted without encoding.
 				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/friendships/create/{0}.xml", userNameToFollow);
@@ -963,10 +963,10 @@ namespace TinyTwitter.Data
 			try 
 			{					
 				//stop from making HTTP request if in Phone Call
-				int ivalue = 0;
-				try { ivalue = SystemState.PhoneActiveCallCount; }
+				int callCount = 0;
+				try { callCount = SystemState.PhoneActiveCallCount; }
 				catch { }
-				if (ivalue > 0) return string.Empty;
+				if (callCount > 0) return string.Empty;
 
 				string url = string.Format(TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/friendships/destroy/{0}.xml", userNameToUnFollow);
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(url);

@@ -61,7 +61,7 @@ namespace TinyTwitter.Client
         private System.Windows.Forms.MenuItem mnuFavorite;
 
         public delegate void NewDirectMessageEvent(Boolean threaded);
-        private NewDirectMessageEvent d;
+        private NewDirectMessageEvent newDirectMessage;
         /// <summary>
         /// The synchronized accessors lock on this instance, the same monitor used by lock(this) in
         /// this form.
@@ -69,9 +69,9 @@ namespace TinyTwitter.Client
         public event NewDirectMessageEvent NewDirectMessage
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
-            add { d += value; }
+            add { newDirectMessage += value; }
             [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { d -= value; }
+            remove { newDirectMessage -= value; }
         }
 
 		private System.Threading.Thread _workerThread;
@@ -988,18 +988,18 @@ namespace TinyTwitter.Client
                     if (_directTweetCount > int.Parse(_settings.GetSetting("StatusCache", "60")))
                         _directTweetCount = int.Parse(_settings.GetSetting("StatusCache", "60"));
 
-                    // check for the d event
-                    if (this.d != null)
+                    // check for the newDirectMessage event
+                    if (this.newDirectMessage != null)
                     {
                         // Handlers get true when the event is raised off the UI thread, so they
                         // know they must marshal before touching controls.
                         if (!_formThread.Equals(Thread.CurrentThread))
                         {
-                            this.d(true);
+                            this.newDirectMessage(true);
                         }
                         else
                         {
-                            this.d(false);
+                            this.newDirectMessage(false);
                         }
                     }
 
@@ -1539,7 +1539,7 @@ namespace TinyTwitter.Client
 
 		#endregion
 
-		#region backpack
+		#region startup and worker threads
 
 		private delegate void CallbackDelegate();
 

@@ -86,7 +86,7 @@ namespace TinyTwitter.Client
                         RefreshUI();
                 }
             }
-            catch (Exception eI)
+            catch (Exception ex)
             {
 
             }
@@ -125,7 +125,7 @@ namespace TinyTwitter.Client
                     RefreshUI(); 
                 }
             }
-            catch (Exception eI)
+            catch (Exception ex)
             {
                 // Any other failure during load closes the dialog with Cancel.
                 this.DialogResult = DialogResult.Cancel;
@@ -263,10 +263,10 @@ namespace TinyTwitter.Client
                    }
                 }
             }
-            catch (Exception eI)
+            catch (Exception ex)
             {
                 Cursor.Current = Cursors.Default;
-                MessageBox.Show("Could not delete this message: " + eI.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                MessageBox.Show("Could not delete this message: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
             }
             finally
             {
@@ -291,10 +291,10 @@ namespace TinyTwitter.Client
                     RefreshUI();
                 }
             }
-            catch (Exception eI)
+            catch (Exception ex)
             {
                 Cursor.Current = Cursors.Default;
-                MessageBox.Show("Could not delete the inbox: " + eI.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                MessageBox.Show("Could not delete the inbox: " + ex.Message, "Tiny Twitter", MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
             }
             finally
             {
