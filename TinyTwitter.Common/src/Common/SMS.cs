@@ -125,7 +125,7 @@ namespace TinyTwitter.Common
 
                     // No SMSC address or validity period is given, delivery options are none, and
                     // no message id is requested.
-                    hResult = SmsSendMessage(hSMS, IntPtr.Zero, (System.IntPtr)pDestinationAddress, IntPtr.Zero, cMessage, (System.IntPtr)nMessageLength, providerData, (System.IntPtr)(int)(providerData.Length), SMS_DATA_ENCODING.SMSDE_OPTIMAL, (System.IntPtr)SMS_OPTION_DELIVERY_NONE,System.IntPtr.Zero);
+                    hResult = SmsSendMessage(hSMS, IntPtr.Zero, (System.IntPtr)pDestinationAddress, IntPtr.Zero, cMessage, (System.IntPtr)nMessageLength, providerData, (System.IntPtr)providerData.Length, SMS_DATA_ENCODING.SMSDE_OPTIMAL, (System.IntPtr)SMS_OPTION_DELIVERY_NONE,System.IntPtr.Zero);
 
                     // If HRESULT is not S_OK, throw an exception
                     if (hResult != IntPtr.Zero) throw new Exception("SMS send failed.");

@@ -58,18 +58,18 @@ namespace TinyTwitter.Data
 				string	apiUrl = TinyTwitter.Common.Lookup.ServiceAddresses.BrightKite + "/me/placemarks.xml";
 								
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
-				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				webRequest.Credentials		= new NetworkCredential(userName, password);
 				webRequest.Timeout			= API_TIMEOUT;
 				
 				// The proxy is used only when proxyIP is non-empty. A null proxyIP throws here.
 				if (proxyIP.Length > 0 && proxyPort >= 0)
 				{
-					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort);
 				}
 				
 				// The backup timer fires at 1.5 times the timeout, which is 90000 ms, and runs
 				// once.
-				apiTimer	= new Timer(APITimeoutHandler, webRequest, System.Convert.ToInt32(Convert.ToInt32(API_TIMEOUT * 1.5)), -1) ;					
+				apiTimer	= new Timer(APITimeoutHandler, webRequest, Convert.ToInt32(API_TIMEOUT * 1.5), -1) ;					
 				webResponse	= (HttpWebResponse)webRequest.GetResponse();
 				stream		= webResponse.GetResponseStream();
 		
@@ -79,13 +79,11 @@ namespace TinyTwitter.Data
 				char[] chars	= new char[System.Text.Encoding.UTF8.GetMaxCharCount(1024)];
 
 				int count	= 0;
-				int totalCount = 0;
 				
 				count		= stream.Read(buffer, 0, 1024);
 				string txt = new string(chars, 0, decoder.GetChars(buffer, 0, count, chars, 0));
 				// Chunks are appended as they are; only the whole text is trimmed.
 				response.Append(txt);
-				totalCount += count;
 				while (count > 0)
 				{
 					count			= stream.Read(buffer, 0, 1024);
@@ -99,7 +97,6 @@ namespace TinyTwitter.Data
 				
 				if (webEx.Response != null)
 				{
-					string errorMessage	= string.Empty;
 					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
 					
 					// 304 Not Modified counts as no data, not as an error.
@@ -173,11 +170,11 @@ namespace TinyTwitter.Data
 
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
 				webRequest.Method			= "POST";
-				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				webRequest.Credentials		= new NetworkCredential(userName, password);
 				
 				if (proxyIP.Length > 0 && proxyPort >= 0)
 				{
-					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort);
 				}
 				
 				HttpWebResponse webResponse	= (HttpWebResponse)webRequest.GetResponse();
@@ -189,7 +186,6 @@ namespace TinyTwitter.Data
 				
 				if (webEx.Response != null)
 				{
-					string errorMessage = string.Empty;
 					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
 					if ( httpResponse.StatusCode == HttpStatusCode.Unauthorized ||
 						httpResponse.StatusCode == HttpStatusCode.Forbidden		||
@@ -243,11 +239,11 @@ namespace TinyTwitter.Data
 
 				webRequest					= (HttpWebRequest) WebRequest.Create(apiUrl);
 				webRequest.Method			= "POST";
-				webRequest.Credentials		= new NetworkCredential(userName, password) as ICredentials;
+				webRequest.Credentials		= new NetworkCredential(userName, password);
 				
 				if (proxyIP.Length > 0 && proxyPort >= 0)
 				{
-					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort) as IWebProxy;
+					webRequest.Proxy		= new WebProxy(proxyIP, proxyPort);
 				}
 				
 				HttpWebResponse webResponse	= (HttpWebResponse)webRequest.GetResponse();
@@ -259,7 +255,6 @@ namespace TinyTwitter.Data
 				
 				if (webEx.Response != null)
 				{
-					string errorMessage = string.Empty;
 					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
 					if ( httpResponse.StatusCode == HttpStatusCode.Unauthorized ||
 						httpResponse.StatusCode == HttpStatusCode.Forbidden		||

@@ -91,14 +91,11 @@ namespace TinyTwitter.Data
 
                     int bytesRead = 0;
 
-                    int readCount = 0;
-
                     // Reads in 1024-byte chunks until Read returns 0; only the whole text is trimmed.
                     bytesRead = httpStream.Read(bResponse, 0, 1024);
                     string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += bytesRead;
                     while (bytesRead > 0)
                     {
                         bytesRead = httpStream.Read(bResponse, 0, 1024);
@@ -114,8 +111,6 @@ namespace TinyTwitter.Data
                 // Look at exception detail to provide best error message
                 if (we.Response != null)
                 {
-                    string message = string.Empty;
-
                     HttpWebResponse errorResponse = (HttpWebResponse)we.Response;
 
                     // A 304 response is treated as "no new data" rather than an error.
@@ -228,13 +223,10 @@ namespace TinyTwitter.Data
 
                     int bytesRead = 0;
 
-                    int readCount = 0;
-
                     bytesRead = httpStream.Read(bResponse, 0, 1024);
                     string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += bytesRead;
                     while (bytesRead > 0)
                     {
                         bytesRead = httpStream.Read(bResponse, 0, 1024);
@@ -250,8 +242,6 @@ namespace TinyTwitter.Data
                 // Look at exception detail to provide best error message
                 if (we.Response != null)
                 {
-                    string message = string.Empty;
-
                     HttpWebResponse errorResponse = (HttpWebResponse)we.Response;
 
                     if (errorResponse.StatusCode == HttpStatusCode.NotModified)
@@ -362,13 +352,10 @@ namespace TinyTwitter.Data
 
                     int bytesRead = 0;
 
-                    int readCount = 0;
-
                     bytesRead = httpStream.Read(bResponse, 0, 1024);
                     string resString = new string(chars, 0, decoder.GetChars(bResponse, 0, bytesRead, chars, 0));
                     result.Append(resString);
 
-                    readCount += bytesRead;
                     while (bytesRead > 0)
                     {
                         bytesRead = httpStream.Read(bResponse, 0, 1024);
@@ -384,8 +371,6 @@ namespace TinyTwitter.Data
                 // Look at exception detail to provide best error message
                 if (we.Response != null)
                 {
-                    string message = string.Empty;
-
                     HttpWebResponse errorResponse = (HttpWebResponse)we.Response;
 
                     if (errorResponse.StatusCode == HttpStatusCode.NotModified)

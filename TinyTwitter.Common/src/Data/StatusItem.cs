@@ -179,8 +179,7 @@ namespace TinyTwitter.Data
 					}
 					else
 					{
-						string getONLYSECS = Math.Floor(ts.TotalSeconds) + "";
-						ret = ret + getONLYSECS + " secs ago";
+						ret = ret + Math.Floor(ts.TotalSeconds) + " secs ago";
 					}
 				}
 			}

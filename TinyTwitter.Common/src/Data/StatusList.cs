@@ -434,8 +434,6 @@ namespace TinyTwitter.Data
                                 int insertAt = 0;
                                 bool alreadyExists = false;
 
-                                insertAt = 0;
-
                                 // Finds the first cached item dated no later than the new one,
                                 // which keeps the list in descending date order. If none is found
                                 // the item goes at the end.
@@ -613,8 +611,6 @@ namespace TinyTwitter.Data
                             {
                                 int insertAt = 0;
                                 bool alreadyExists = false;
-
-                                insertAt = 0;
 
                                 // HttpDate.Parse runs on both time stamps for every comparison, so
                                 // a time stamp it cannot parse ends the merge by throwing.

@@ -194,8 +194,7 @@ namespace TinyTwitter.Data
 										{
 											if (reader.NodeType == XmlNodeType.Element && reader.IsStartElement() && String.Compare(reader.LocalName, "err", true) == 0)
 											{
-												TwitPicException twitPicEx = new TwitPicException(reader.GetAttribute("msg"));
-												throw twitPicEx;
+												throw new TwitPicException(reader.GetAttribute("msg"));
 											}
 										}
 									}
@@ -356,8 +355,6 @@ namespace TinyTwitter.Data
 				
 				if (webEx.Response != null)
 				{
-					string errorMessage = string.Empty;
-
 					HttpWebResponse httpResponse = (HttpWebResponse) webEx.Response;
 					// 401, 403 and 404 are all reported as bad credentials. Other HTTP codes and
 					// responseless failures are reported as connection problems.

@@ -167,12 +167,10 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
-				int TotalSize = 0;
 				// The body is read in 1 KB blocks and decoded as UTF-8; only the whole text is trimmed.
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				// The loop ends when Read returns 0; that final empty read appends an empty
 				// string.
 				while(BytesProcessed > 0)
@@ -187,8 +185,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					// 304 Not Modified counts as "nothing new" and returns the empty string
 					// instead of throwing.
@@ -285,11 +281,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -302,8 +296,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -382,11 +374,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -399,8 +389,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -483,11 +471,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -500,8 +486,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -584,11 +568,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -601,8 +583,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -654,11 +634,10 @@ namespace TinyTwitter.Data
 			try 
 			{
 				// The text is sent as typed, URL-encoded.
-				string newUpdate = update;
 				// The status travels in the query string of a POST that has no body.
 				_HTTPWebRequest = (HttpWebRequest)WebRequest.Create(
 										TinyTwitter.Common.Lookup.ServiceAddresses.Twitter + "/statuses/update.xml?status=" + 
-										TinyTwitter.Common.HttpUtility.UrlEncode(newUpdate) +
+										TinyTwitter.Common.HttpUtility.UrlEncode(update) +
 										"&source=tinytwitter");
 				_HTTPWebRequest.Method = "POST";			
 				_HTTPWebRequest.Credentials = new NetworkCredential(userName, password);			
@@ -675,8 +654,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					
 					// Posting treats 304 like any other failure status, since there is no
@@ -740,8 +717,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					
 					if ((WR.StatusCode == HttpStatusCode.Unauthorized) || 
@@ -806,11 +781,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -823,8 +796,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -897,11 +868,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -914,8 +883,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{
@@ -986,11 +953,9 @@ namespace TinyTwitter.Data
 				Decoder BlockDecoder = Encoding.UTF8.GetDecoder();
 				char[] CharsRX = new char[Encoding.UTF8.GetMaxCharCount(KBSIZE)];
 				Int32 BytesProcessed = 0;				
-				int TotalSize = 0;
 				BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
 				string BlockText = new string(CharsRX, 0, BlockDecoder.GetChars(BytesRX, 0, BytesProcessed, CharsRX, 0));
 				_StringBuilder.Append(BlockText);
-				TotalSize += BytesProcessed;
 				while(BytesProcessed > 0)
 				{
 					BytesProcessed = _ReceivedHTTPWebStream.Read(BytesRX, 0, KBSIZE);
@@ -1003,8 +968,6 @@ namespace TinyTwitter.Data
 				System.Exception exception = null;
 				if (we.Response != null)
 				{
-					string body = string.Empty;
-
 					HttpWebResponse WR = (HttpWebResponse)we.Response;
 					if (WR.StatusCode == HttpStatusCode.NotModified)
 					{

@@ -403,7 +403,7 @@ namespace TinyTwitter.Data
         /// </summary>
         void IBinaryObject.SerializeObjectData(BinarySerializer serializer)
         {
-            serializer.Write((UInt64)Id);
+            serializer.Write(Id);
             serializer.Write(Name);
             serializer.Write(ScreenName);
             serializer.Write(Location);
@@ -415,7 +415,7 @@ namespace TinyTwitter.Data
 
         void IBinaryObject.DeserializeObjectData(BinaryDeserializer deserializer)
         {
-            Id = (UInt64)deserializer.ReadUInt64();
+            Id = deserializer.ReadUInt64();
             Name = deserializer.ReadString();
             ScreenName = deserializer.ReadString();
             Location = deserializer.ReadString();

@@ -1121,8 +1121,7 @@ namespace TinyTwitter.Client
 				}
 				else
 				{
-					string tsStr = Math.Floor(ts.TotalSeconds) + "";
-					updateLabel += tsStr + " secs ago";
+					updateLabel += Math.Floor(ts.TotalSeconds) + " secs ago";
 				}
 			}
 			lblLastUpdate.Text = updateLabel;

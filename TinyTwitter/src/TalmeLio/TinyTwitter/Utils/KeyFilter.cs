@@ -25,8 +25,7 @@ namespace TalmeLio.TinyTwitter.Utils
             // through.
             if (m.Msg == 786)
             {
-                IntPtr pressType = m.WParam;
-                int keyPress = pressType.ToInt32();
+                int keyPress = m.WParam.ToInt32();
 
                 switch (keyPress)
                 {
@@ -37,7 +36,7 @@ namespace TalmeLio.TinyTwitter.Utils
             }
             else if (m.Msg == 257)
             {
-                int keyPress = ((IntPtr)m.WParam).ToInt32();
+                int keyPress = m.WParam.ToInt32();
 
                 switch (keyPress)
                 {
