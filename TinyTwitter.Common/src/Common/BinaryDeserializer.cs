@@ -24,7 +24,7 @@ namespace TinyTwitter.Common
         public override string ReadString()
         {
             byte prefix = this.ReadByte();
-            if (prefix == 0x0B)
+            if (prefix == ObjectType.stringType)
             {
                 return base.ReadString();
             }
@@ -122,41 +122,41 @@ namespace TinyTwitter.Common
             byte type = ReadByte();
             switch (type)
             {
-                case 0x01:
+                case ObjectType.boolType:
                     return ReadBoolean();
-                case 0x02:
+                case ObjectType.byteType:
                     return ReadByte();
-                case 0x03:
+                case ObjectType.uint16Type:
                     return ReadUInt16();
-                case 0x04:
+                case ObjectType.uint32Type:
                     return ReadUInt32();
-                case 0x05:
+                case ObjectType.uint64Type:
                     return ReadUInt64();
-                case 0x06:
+                case ObjectType.sbyteType:
                     return ReadSByte();
-                case 0x07:
+                case ObjectType.int16Type:
                     return ReadInt16();
-                case 0x08:
+                case ObjectType.int32Type:
                     return ReadInt32();
-                case 0x09:
+                case ObjectType.int64Type:
                     return ReadInt64();
-                case 0x0A:
+                case ObjectType.charType:
                     return ReadChar();
-                case 0x0B:
+                case ObjectType.stringType:
                     return base.ReadString();
-                case 0x0C:
+                case ObjectType.singleType:
                     return ReadSingle();
-                case 0x0D:
+                case ObjectType.doubleType:
                     return ReadDouble();
                 // An unknown tag returns null without reading its payload. Later reads would then
                 // start mid-value.
-                case 0x0F: // 0x0E does not exist
+                case ObjectType.dateTimeType: // tag 14 does not exist
                     return ReadDateTime();
-                case 0x10:
+                case ObjectType.byteArrayType:
                     return ReadByteArray();
-                case 0x11:
+                case ObjectType.charArrayType:
                     return ReadCharArray();
-                case 0x12:
+                case ObjectType.iBinaryObject:
                     // Tag 0x12 is a type name followed by the object's own fields. The type needs
                     // a parameterless constructor and must implement IBinaryObject.
                     string className = ReadString();

@@ -15,10 +15,10 @@ namespace TinyTwitter.Common
         public override void Write(string str)
         {
             if (str == null)
-                Write((byte) 0);
+                Write(ObjectType.nullType);
             else
             {
-                Write((byte) 0x0B);
+                Write(ObjectType.stringType);
                 base.Write(str);
             }
         }
@@ -85,97 +85,97 @@ namespace TinyTwitter.Common
         {
             if (obj == null)
             {
-                Write((byte) 0);
+                Write(ObjectType.nullType);
                 return;
             }
             switch (obj.GetType().Name)
             {
                 case "Boolean":
-                    Write((byte) 1);
+                    Write(ObjectType.boolType);
                     Write((bool) obj);
                     return;
 
                 case "Byte":
-                    Write((byte) 2);
+                    Write(ObjectType.byteType);
                     Write((byte) obj);
                     return;
 
                 case "UInt16":
-                    Write((byte) 3);
+                    Write(ObjectType.uint16Type);
                     Write((ushort) obj);
                     return;
 
                 case "UInt32":
-                    Write((byte) 4);
+                    Write(ObjectType.uint32Type);
                     Write((uint) obj);
                     return;
 
                 case "UInt64":
-                    Write((byte) 5);
+                    Write(ObjectType.uint64Type);
                     Write((ulong) obj);
                     return;
 
                 case "SByte":
-                    Write((byte) 6);
+                    Write(ObjectType.sbyteType);
                     Write((sbyte) obj);
                     return;
 
                 case "Int16":
-                    Write((byte) 7);
+                    Write(ObjectType.int16Type);
                     Write((short) obj);
                     return;
 
                 case "Int32":
-                    Write((byte) 8);
+                    Write(ObjectType.int32Type);
                     Write((int) obj);
                     return;
 
                 case "Int64":
-                    Write((byte) 9);
+                    Write(ObjectType.int64Type);
                     Write((long) obj);
                     return;
 
                 case "Char":
-                    Write((byte) 10);
+                    Write(ObjectType.charType);
                     Write((char) obj);
                     return;
 
                 case "String":
-                    Write((byte) 11);
+                    Write(ObjectType.stringType);
                     base.Write((string) obj);
                     return;
 
                 case "Single":
-                    Write((byte) 12);
+                    Write(ObjectType.singleType);
                     Write((float) obj);
                     return;
 
                 case "Double":
-                    Write((byte) 13);
+                    Write(ObjectType.doubleType);
                     Write((double) obj);
                     return;
 
                 case "DateTime":
-                    Write((byte) 15);
+                    Write(ObjectType.dateTimeType);
                     Write((DateTime) obj);
                     return;
 
                 case "Byte[]":
-                    Write((byte) 16);
+                    Write(ObjectType.byteArrayType);
                     // Through BinaryWriter, so the override with its length prefix is called and
                     // not Write<T>(ICollection<T>).
                     ((BinaryWriter) this).Write((byte[]) obj);
                     return;
 
                 case "Char[]":
-                    Write((byte) 17);
+                    Write(ObjectType.charArrayType);
                     ((BinaryWriter) this).Write((char[]) obj);
                     return;
 
                 default:
                     if (obj is IBinaryObject)
                     {
-                        Write((byte) 18);
+                        Write(ObjectType.iBinaryObject);
                         Write(obj.GetType().AssemblyQualifiedName);
                         (obj as IBinaryObject).SerializeObjectData(this);
                     }

@@ -2,6 +2,7 @@ using System;
 
 using OpenNETCF.Windows.Forms;
 using Microsoft.WindowsCE.Forms;
+using Keys = System.Windows.Forms.Keys;
 
 namespace TalmeLio.TinyTwitter.Utils
 {
@@ -42,7 +43,7 @@ namespace TalmeLio.TinyTwitter.Utils
                 {
                     // Handled keys are swallowed even when no handler is subscribed, so the
                     // focused control never receives them.
-                    case 27: //Esc
+                    case (int)Keys.Escape:
                         {
                             if (MessageCaught != null)
                             {
@@ -52,7 +53,7 @@ namespace TalmeLio.TinyTwitter.Utils
                             return true;
                         }
 
-                    case 37: //Left arrow
+                    case (int)Keys.Left:
                         {
                             // Left raises Navigate(false) and Right raises Navigate(true).
                             if (Navigate != null)
@@ -63,7 +64,7 @@ namespace TalmeLio.TinyTwitter.Utils
                             return true;
                         }
 
-                    case 39: //Right arrow
+                    case (int)Keys.Right:
                         {
                             if (Navigate != null)
                             {
