@@ -906,7 +906,7 @@ namespace TinyTwitter.Client
 
 		private void FetchTimeline(bool initialFetch, bool fetchInbox)
 		{
-            int newTweetLength = 0;
+            int newTweetCount = 0;
 			string username = _settings.GetSetting("UserName", "<Username>");
 			string password = _settings.GetSetting("Password", "");
 			string useProxy = _settings.GetSetting("UseProxy", "0");
@@ -946,8 +946,8 @@ namespace TinyTwitter.Client
 			lock (this)
 			{
 				// update the timeline
-				newTweetLength = _timeline.Update(username, password, proxyIP, proxyPort, ref mostRecentTimelineId, ref mostRecentTimelineTimeStamp);
-				this._newTweetCount += newTweetLength;
+				newTweetCount = _timeline.Update(username, password, proxyIP, proxyPort, ref mostRecentTimelineId, ref mostRecentTimelineTimeStamp);
+				this._newTweetCount += newTweetCount;
 				// Counts build up across fetches until the form is activated again and are capped
 				// at the StatusCache size. With the default 60, three fetches of 30 new items give
 				// 60, not 90.
@@ -957,13 +957,13 @@ namespace TinyTwitter.Client
 
 	            if (!_formThread.Equals(Thread.CurrentThread))
 	            {
-	                if (newTweetLength > 0)
+	                if (newTweetCount > 0)
 	                    this.BeginInvoke(new EventHandler(BuildTemplates));
 	                this.BeginInvoke(new EventHandler(RefreshUI));
 	            }
 	            else
 	            {
-	                if (newTweetLength > 0)
+	                if (newTweetCount > 0)
 	                    this.lstTimeline.BuildTemplates();
 	                RefreshUI(initialFetch);
 	            }
@@ -979,12 +979,12 @@ namespace TinyTwitter.Client
 					_replyTweetCount = int.Parse(_settings.GetSetting("StatusCache", "60"));
 
                 // now direct
-                newTweetLength = 0;
+                newTweetCount = 0;
                 // Replies are read first, so the sound below plays only when direct messages
                 // arrive.
-                if ((newTweetLength = _inbox.UpdateInbox(username, password, proxyIP, proxyPort, ref mostRecentInboxId, ref mostRecentInboxTimeStamp)) > 0)
+                if ((newTweetCount = _inbox.UpdateInbox(username, password, proxyIP, proxyPort, ref mostRecentInboxId, ref mostRecentInboxTimeStamp)) > 0)
                 {
-                    this._directTweetCount += newTweetLength;
+                    this._directTweetCount += newTweetCount;
                     if (_directTweetCount > int.Parse(_settings.GetSetting("StatusCache", "60")))
                         _directTweetCount = int.Parse(_settings.GetSetting("StatusCache", "60"));
 
