@@ -273,7 +273,7 @@ namespace TinyTwitter.Client
                         // The message is shortened so that message, space and URL total 140. A
                         // message of 130 with a URL of 25 gives diff 16, so 114 + 1 + 25 = 140.
                         // The prefix sits at the start, so the end of the text is what gets cut.
-                        int diff = (message.Length + (" ").Length + imageURL.Length) - 140;
+                        int diff = (message.Length + (" ").Length + imageURL.Length) - MESSAGE_MAX_LENGTH;
                         if (diff > 0)
                         {
                             message = message.Substring(0, message.Length - diff) + " " + imageURL;
