@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -60,10 +58,7 @@ namespace TinyTwitter.Tests
         /// <summary>The web services' stand-in on a free port, with the addresses pointed at it.</summary>
         private static StandIn StartStandIn()
         {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = ServiceTests.FreePort();
             StandIn standIn = new StandIn(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.xml"), Path.GetTempPath());
             standIn.Start(port, 0);
             Lookup.ServiceAddresses.Twitter = "http://127.0.0.1:" + port + "/twitter";
@@ -287,7 +282,7 @@ namespace TinyTwitter.Tests
                     Assert.Equal("a.png (1/3)", label.Text);
 
                     // the key-up messages of Right and Left (WM_KEYUP, VK_RIGHT / VK_LEFT)
-                    KeyFilter filter = (KeyFilter)typeof(FrmImageViewer).GetField("keyFilter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+                    KeyFilter filter = (KeyFilter)Field(viewer, "keyFilter");
                     Message right = new Message { Msg = 257, WParam = (IntPtr)39 };
                     Message left = new Message { Msg = 257, WParam = (IntPtr)37 };
                     Assert.True(filter.PreFilterMessage(ref right));

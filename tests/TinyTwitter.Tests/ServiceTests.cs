@@ -46,7 +46,7 @@ namespace TinyTwitter.Tests
                 Directory.Delete(mail, true);
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
